@@ -1,0 +1,15 @@
+using VideoShow.model;
+
+namespace VideoShow.check
+{
+    public enum CheckingStatus
+    {
+        NotStart, Ready, Running, Completed
+    }
+
+    public enum CheckingResultStatus
+    {
+        Unknown,
+        WorkingWell, Exceptional
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+using VideoShow.custom;
+using ZXing;
+using Rectangle = System.Drawing.Rectangle;
+using Size = System.Drawing.Size;
+
+namespace VideoShow.controls
+{
+    /// <summary>
+    /// ScannerControl.xaml 的交互逻辑
+    /// </summary>
+    public partial class ScannerControl : UserControl,INotifyPropertyChanged
+
+    {
+
+        private CancellationTokenSource cancellation;
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected virtual void OnPropertyChanged(string propertyName = null)
+        {
+            var handler = PropertyChanged;
+            handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public bool StartScanner
+        {
+            get
+            {
+                return startScanner;
+            }
+            set
+            {
+                var flag = startScanner != value;
+                if (flag)
+                {
+                    startScanner = value;
+                    OnPropertyChanged("StartScanner");
+                }
+            }
+        }
+        private bool startScanner = false;
+
+        public ScannerControl()
+        {
+            InitializeComponent();
+            this.DataContext = this;
+        }
+
+        private void Btn_out_Click(object sender, RoutedEventArgs e)
+        {
+            ((MainWindow)Application.Current.MainWindow).StopScanner();
+        }
+
+        public void start() {
+            StartScanner = true;
+            Visibility = System.Windows.Visibility.Visible;
+            cancellation = new CancellationTokenSource();
+            Task.Run(beginScanner, cancellation.Token);            
+        }
+        public void stop()
+        {
+            StartScanner = false;
+            cancellation.Cancel();
+            Visibility = System.Windows.Visibility.Hidden;
+        }
+        private void beginScanner()
+        {
+                try {
+                    var reader = new BarcodeReader();
+                    while (!cancellation.IsCancellationRequested)
+                    {
+                    Bitmap b = null;
+                        Dispatcher.Invoke(() =>{
+                        b = ((MainWindow)Application.Current.MainWindow).GetCameraGrap();
+                        b.Save("D:/aac.jpg");
+                    });
+
+
+                    var result = reader.Decode(b);
+                        if (result != null)
+                        {
+                            Dispatcher.Invoke(() =>
+                            {
+                                ((MainWindow)Application.Current.MainWindow).StopScanner();
+                                ((MainWindow)Application.Current.MainWindow).ScannerResult(result.Text);                           
+                            });
+                        }
+                        Thread.Sleep(1000);
+                    }
+                }
+                catch(OperationCanceledException e)
+                {
+                    System.Windows.MessageBox.Show(e.Message);
+                    throw;
+                }
+                catch (Exception e) { System.Windows.MessageBox.Show(e.Message);
+                }
+        }
+    }
+}

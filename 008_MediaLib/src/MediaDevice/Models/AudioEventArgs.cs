@@ -1,0 +1,9 @@
+using System;
+
+namespace MediaDevice.Models
+{
+    public class AudioEventArgs : EventArgs
+    {
+        public float LastPeak;
+    }
+}
