@@ -15,6 +15,7 @@ namespace VideoShow2
             {
                 // Khởi tạo thread
                 System.Threading.Thread readThread = new System.Threading.Thread(ServerThread);
+                readThread.IsBackground = true;
 
                 // Bắt đầu thread
                 readThread.Start();
