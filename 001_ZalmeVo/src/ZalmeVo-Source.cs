@@ -79,6 +79,8 @@ namespace ZalmeVo
                                 maxArea = area;
                             }
                             RotatedRect _rect = Cv2.MinAreaRect(contours[i]);
+                            // 角度换到 -45..45 度（OpenCV 版本不同，MinAreaRect 角度范围不同），长宽随之对调
+                            if (Math.Abs(_rect.Angle) > 45) { _rect.Angle -= Math.Sign(_rect.Angle) * 90; _rect.Size = new Size2f(_rect.Size.Height, _rect.Size.Width); }
                             Point2f _center = _rect.Center;    // 矩形中心点  
                             Size2f _size = _rect.Size;      // 矩形的长和宽
 
@@ -119,7 +121,7 @@ namespace ZalmeVo
             }
             catch(Exception)
             {
-                return Out_BitmapSource;
+                return cutmode == 1 ? null : Out_BitmapSource;
             }
             return Out_BitmapSource;
         }

@@ -50,29 +50,29 @@ namespace ZalmeVo
             imagedatas.x2 = rightbtom.X;
             imagedatas.y2 = rightbtom.Y;
 
-            double sw = bitmapSource.Width / (imagedatas.x2 - imagedatas.x1) / div;
-            double sh = bitmapSource.Height / (imagedatas.y2 - imagedatas.y1) / div;
+            double sw = bitmapSource.PixelWidth / (imagedatas.x2 - imagedatas.x1) / div;
+            double sh = bitmapSource.PixelHeight / (imagedatas.y2 - imagedatas.y1) / div;
             if (sw > sh)
             {
                 imagedatas.sacle = sh;
                 imagedatas.top = 0;
                 imagedatas.bottom = 0;
-                imagedatas.left = (bitmapSource.Width - (imagedatas.x2 - imagedatas.x1) * div * sh) / 2;
+                imagedatas.left = (bitmapSource.PixelWidth - (imagedatas.x2 - imagedatas.x1) * div * sh) / 2;
                 imagedatas.right = imagedatas.left;
             }
             else
             {
                 imagedatas.sacle = sw;
-                imagedatas.top = (bitmapSource.Height - (imagedatas.y2 - imagedatas.y1) * div * sw) / 2;
+                imagedatas.top = (bitmapSource.PixelHeight - (imagedatas.y2 - imagedatas.y1) * div * sw) / 2;
                 imagedatas.bottom = imagedatas.top;
                 imagedatas.left = 0;
                 imagedatas.right = 0;
             }
 
-            imagedatas.center_x = bitmapSource.Width / 2 - (imagedatas.x1 + imagedatas.x2) * div / 2;
-            imagedatas.center_y = bitmapSource.Height / 2 - (imagedatas.y1 + imagedatas.y2) * div / 2;
-            imagedatas.w = bitmapSource.Width;
-            imagedatas.h = bitmapSource.Height;
+            imagedatas.center_x = bitmapSource.PixelWidth / 2 - (imagedatas.x1 + imagedatas.x2) * div / 2;
+            imagedatas.center_y = bitmapSource.PixelHeight / 2 - (imagedatas.y1 + imagedatas.y2) * div / 2;
+            imagedatas.w = bitmapSource.PixelWidth;
+            imagedatas.h = bitmapSource.PixelHeight;
         }
 
         /// <summary>
@@ -93,7 +93,6 @@ namespace ZalmeVo
                 Cv2.Line(src, lineSegmentPoints[i].P1, lineSegmentPoints[i].P2, Scalar.RandomColor(), 3, LineTypes.Link8);
                 Console.WriteLine("lineSegmentPoint" + i.ToString() + lineSegmentPoints[i].ToString());
             }
-            Cv2.ImShow("Try3", src);
 
             lefttop = new PointXY(0, 0);
             rightbtom = new PointXY(0, 0);
@@ -107,7 +106,7 @@ namespace ZalmeVo
         /// </summary>
         private void Getleftline(List<LineSegmentPoint> lineSegments , out PointXY lefttop, out PointXY rightbtom)
         {
-            lefttop = new PointXY(move_w, move_h);
+            lefttop = new PointXY(double.MaxValue, double.MaxValue);
             rightbtom = new PointXY(0, 0);
             for (int i = 0; i < lineSegments.Count; i++)
             {
@@ -186,6 +185,8 @@ namespace ZalmeVo
             double result = 0;
             Point2d begin = new Point2d(1, 0);
             List<double> doubles = new List<double>();
+            buckets1.Clear();
+            buckets2.Clear();
             if (linesP.Count != 0)
             {
                 for (int i = 0; i < linesP.Count; i++)
@@ -206,6 +207,8 @@ namespace ZalmeVo
                 }
                 angle = Math.Asin(result) * 180.0 / PI;
             }
+            // 水平边（或无直线）得到的角度换成竖直边的角度，Job 按竖直边的角度换算倾角
+            if (Math.Abs(angle) < 45) { angle += angle > 0 ? -90 : 90; }
             return angle;
         }
 
@@ -217,7 +220,6 @@ namespace ZalmeVo
         /// <param name="angle"></param>
         private void ChangeInclineAngle(Mat source, out Mat dst, double angle)
         {
-            Cv2.ImShow("ccc", source);
             double a = angle * Math.PI / 180;  //角度变弧度 
             double width = (source.Width * Math.Abs(Math.Cos(a)) + source.Height * Math.Abs(Math.Sin(a)));
             double height = (source.Width * Math.Abs(Math.Sin(a)) + source.Height * Math.Abs(Math.Cos(a)));//图片尺寸
@@ -227,8 +229,10 @@ namespace ZalmeVo
             dst = new Mat();
             OpenCvSharp.Size siz = new OpenCvSharp.Size(Math.Floor(width), Math.Floor(height));
 
+            // 画布变大，旋转后平移到新画布中心
+            m.Set<double>(0, 2, m.At<double>(0, 2) + (siz.Width - source.Width) / 2.0);
+            m.Set<double>(1, 2, m.At<double>(1, 2) + (siz.Height - source.Height) / 2.0);
             Cv2.WarpAffine(source, dst, m, siz);
-            Cv2.ImShow("ddd", dst);
 
             move_h = (int)(height - source.Height) / 2;
             move_w = (int)(width - source.Width) / 2;
@@ -247,7 +251,6 @@ namespace ZalmeVo
                     new Point2f(0 + move_w, dst.Rows - 1 + move_h),
                  }
              );
-            Cv2.ImShow("eee", dst);
         }
 
         public static double GetBucketMax(List<double> doubles, Dictionary<double, List<double>> buckets, double compensate)
