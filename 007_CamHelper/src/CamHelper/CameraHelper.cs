@@ -172,7 +172,7 @@ namespace CamHelper
             {
                 throw new ArgumentNullException("info");
             }
-            if (info.DisplayName == "无线展台")
+            if (info.Name == "无线展台")
             {
                 //无线展台强制锁定分辨率
                 List<CamResolution> res = new List<CamResolution>();

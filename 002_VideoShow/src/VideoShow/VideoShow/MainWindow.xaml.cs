@@ -601,7 +601,7 @@ namespace VideoShow
             DeviceRemoveTimer.Stop();
             if (!DeviceInsertTimer.IsEnabled)
             {
-                if (this.cameraInfos.Count != MultimediaUtil.VideoInputDevices.Length)
+                if (this.cameraInfos.Count != MultimediaUtil.VideoInputDevices.Length + 1)
                 {
                     var ls = MultimediaUtil.VideoInputDevices.Select(p => p.DevicePath).ToList();
                     var removeDev = "";
@@ -866,7 +866,10 @@ namespace VideoShow
                     dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
                 }
             }
-
+            if (pwduse == 0)
+            {
+                this.cameraInfos.Add(new CameraInfo(new DsDeviceWifi()));//无线展台，列在USB摄像头之后
+            }
         }
 
         private void dispatcherTimer_Tick(object sender, EventArgs e)

@@ -65,31 +65,31 @@ namespace CameraControl
         #region Dependency properties
 
         public static readonly System.Windows.DependencyProperty StretchProperty =
-            System.Windows.DependencyProperty.Register("Stretch", typeof(Stretch), typeof(CameraElement),
+            System.Windows.DependencyProperty.Register("Stretch", typeof(Stretch), typeof(CameraMjpeg),
                                         new PropertyMetadata(Stretch.None));
 
         public static readonly System.Windows.DependencyProperty IsFreezeProperty =
-            System.Windows.DependencyProperty.Register("IsFreeze", typeof(bool), typeof(CameraElement),
+            System.Windows.DependencyProperty.Register("IsFreeze", typeof(bool), typeof(CameraMjpeg),
                                         new PropertyMetadata(false));
 
         public static readonly System.Windows.DependencyProperty DeviceProperty =
-            System.Windows.DependencyProperty.Register("Device", typeof(DsDevice), typeof(CameraElement),
+            System.Windows.DependencyProperty.Register("Device", typeof(DsDevice), typeof(CameraMjpeg),
                                         new PropertyMetadata(null));
 
         public static readonly System.Windows.DependencyProperty ResolutionDesireWidthProperty =
-             System.Windows.DependencyProperty.Register("ResolutionDesireWidth", typeof(int), typeof(CameraElement),
+             System.Windows.DependencyProperty.Register("ResolutionDesireWidth", typeof(int), typeof(CameraMjpeg),
                                                          new PropertyMetadata(0));
 
         public static readonly System.Windows.DependencyProperty ResolutionDesireHeightProperty =
-             System.Windows.DependencyProperty.Register("ResolutionDesireHeight", typeof(int), typeof(CameraElement),
+             System.Windows.DependencyProperty.Register("ResolutionDesireHeight", typeof(int), typeof(CameraMjpeg),
                                                          new PropertyMetadata(0));
 
         public static readonly System.Windows.DependencyProperty EnableLavDecoderProperty =
-             System.Windows.DependencyProperty.Register("EnableLavDecoder", typeof(bool), typeof(CameraElement),
+             System.Windows.DependencyProperty.Register("EnableLavDecoder", typeof(bool), typeof(CameraMjpeg),
                                                          new PropertyMetadata(false));
 
         public static readonly System.Windows.DependencyProperty CanAutoPreviewProperty =
-             System.Windows.DependencyProperty.Register("CanAutoPreview", typeof(bool), typeof(CameraElement),
+             System.Windows.DependencyProperty.Register("CanAutoPreview", typeof(bool), typeof(CameraMjpeg),
                                                          new PropertyMetadata(false));
 
         #endregion
