@@ -1,6 +1,5 @@
 using DirectShowLib;
 using PritaZa;
-using PritaZa.Runtime;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

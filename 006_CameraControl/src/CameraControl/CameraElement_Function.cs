@@ -5,7 +5,6 @@ using System.Windows.Media;
 using PritaZa;
 using DirectShowLib;
 using CameraControl.Api;
-using PritaZa.Runtime;
 using WPFMediaKit;
 using WPFMediaKit.DirectShow;
 using WPFMediaKit.DirectShow.MediaPlayers;
@@ -143,7 +142,8 @@ namespace CameraControl
         /// <param name="height">视频高度</param>
         /// <param name="framerate">视频图像采集帧率</param>
         /// <param name="useYuv">是否使用YUV格式</param>
-        public void StartPreview(string path, int width, int height, int framerate, bool useYuv)
+        public void StartPreview(string path, uint width, uint height, int framerate, bool useYuv) => StartPreview(path, (int)width, (int)height, framerate, useYuv);
+        public void StartPreview(string path, int width, int height, int framerate, bool useYuv = false)
         {
             if (width == 0 || height == 0)
             {
