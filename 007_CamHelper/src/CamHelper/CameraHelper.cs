@@ -9,7 +9,7 @@ using PritaZa;
 using System.Text;
 using MediaDevice.Services;
 using MediaDevice.Services.Videos;
-using MediaDevice.Models.VideoInfo;
+using static MediaDevice.Models.VideoInfo;
 using System.Runtime.InteropServices;
 
 using DirectShowLib;

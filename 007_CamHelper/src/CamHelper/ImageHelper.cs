@@ -408,7 +408,7 @@ namespace CamHelper
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        bmp.Save(ms, ImageFormat.Jpeg);
+                        bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                         byte[] arr = new byte[ms.Length];
                         ms.Position = 0;
                         ms.Read(arr, 0, (int)ms.Length);
