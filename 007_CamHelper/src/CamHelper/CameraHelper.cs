@@ -9,7 +9,7 @@ using PritaZa;
 using System.Text;
 using MediaDevice.Services;
 using MediaDevice.Services.Videos;
-using MediaDevice.Models.VideoInfo;
+using static MediaDevice.Models.VideoInfo;
 using System.Runtime.InteropServices;
 
 using DirectShowLib;
@@ -172,7 +172,7 @@ namespace CamHelper
             {
                 throw new ArgumentNullException("info");
             }
-            if (info.DisplayName == "无线展台")
+            if (info.Name == "无线展台")
             {
                 //无线展台强制锁定分辨率
                 List<CamResolution> res = new List<CamResolution>();
