@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using CamHelper;
+using MediaDevice.Services.Videos;
+using WPFMediaKit.DirectShow.Controls;
+using Xunit;
+
+namespace VideoShow.Tests
+{
+    public class CamHelperTests
+    {
+        private static CamResolution Res(uint width, uint height) => new CamResolution { Width = width, Height = height };
+
+        [Fact]
+        public void FitestResolutionWithList_TakesOnlyAListedValidResolution()
+        {
+            var info = new CameraInfo();
+            var listed = new List<CamResolution> { Res(1920, 1080), Res(0, 720) };
+
+            Assert.True(CameraHelper.TryGetFitestResolutionWithList(info, Res(1920, 1080), listed, out CamResolution r));
+            Assert.Equal(Res(1920, 1080), r);
+            Assert.False(CameraHelper.TryGetFitestResolutionWithList(info, Res(1280, 720), listed, out r));
+            Assert.False(CameraHelper.TryGetFitestResolutionWithList(info, Res(0, 720), listed, out r));
+        }
+
+        [Fact]
+        public void ListedCamera_OffersItsHighestBitDepthResolutions()
+        {
+            var device = Assert.Single(MultimediaUtil.VideoInputDevices);
+            var info = new CameraInfo(device);
+            Assert.Equal(device.DevicePath, Assert.Single(new VideoInputService().GetDevicesInfo()).DevicePath);
+
+            // 16位的800x600被24位格式取代，按宽度排序
+            Assert.Equal(new[] { "640*480", "1280*720", "1920*1080", "2592*1944" },
+                CameraHelper.GetCameraResolutions(info.DevicePath).Select(r => r.ToString()));
+            Assert.True(CameraHelper.TryGetFitestResolution(info, Res(1920, 1080), out CamResolution r));
+            Assert.Equal(Res(1920, 1080), r);
+            Assert.False(CameraHelper.TryGetFitestResolution(info, Res(800, 600), out r));
+        }
+
+        [Fact]
+        public void UnknownDevicePath_HasNoResolutions()
+        {
+            Assert.Empty(new VideoInputService().GetAllAvailableResolution("@device:pnp:missing"));
+        }
+    }
+}
