@@ -38,7 +38,7 @@ namespace CameraUILib
 		protected ColumnDefinition zhezhaoleft { get; set; }
 		protected ColumnDefinition zhezhaoright { get; set; }
 		protected Viewbox vbox { get; set; }
-		public TranslateTransform gd_transform { get; set; }
+		public TranslateTransform gd_transform => (vbox.RenderTransform as TransformGroup).Children[0] as TranslateTransform;
 
 		private double enhanceangle = 0; 
 		#endregion
@@ -573,6 +573,9 @@ namespace CameraUILib
 			Enhance en = new Enhance();
 			en.Job(bmp, out data);
 
+			//显示图片时，取消手动平移图片
+			gd_transform.X = 0;
+			gd_transform.Y = 0;
 			TransformGroup transformGroup = (vbox.RenderTransform as TransformGroup).CloneCurrentValue();
 			TranslateTransform tt = transformGroup.Children[0] as TranslateTransform;
 			ScaleTransform st = transformGroup.Children[1] as ScaleTransform;
@@ -586,9 +589,6 @@ namespace CameraUILib
 			enhanceangle += data.angle;
 
 			vbox.RenderTransform = transformGroup;
-			//显示图片时，取消手动平移图片
-			gd_transform.X = 0;
-			gd_transform.Y = 0;
 		}
 
 		/// <summary>
@@ -597,6 +597,9 @@ namespace CameraUILib
 		public void ImagenoEnhance()
 		{
 			ContentScale = 1;
+			//显示图片时，取消手动平移图片
+			gd_transform.X = 0;
+			gd_transform.Y = 0;
 
 			TransformGroup transformGroup = (vbox.RenderTransform as TransformGroup).CloneCurrentValue();
 			TranslateTransform tt = transformGroup.Children[0] as TranslateTransform;
@@ -609,9 +612,6 @@ namespace CameraUILib
 			rt.Angle -= enhanceangle;
 			enhanceangle = 0;
 			vbox.RenderTransform = transformGroup;
-			//显示图片时，取消手动平移图片
-			gd_transform.X = 0;
-			gd_transform.Y = 0;
 
 			//展示隔断
 			zhezhao.Visibility = Visibility.Visible;

@@ -34,7 +34,7 @@ namespace CameraUILib
             InitializeComponent();
             base.gd_stroke = this.gd_stroke;
             base.vbox = this.vbox;
-            base.gd_transform = this.gd_transform;
+            this.zhezhao = this.zheZhao;
             base.img_eraser = this.img_eraser;
 
             CameraHelper.cameraElement = camera;

@@ -33,7 +33,6 @@ namespace CameraUILib
             InitializeComponent();
             base.gd_stroke = gd_stroke;
             base.vbox = vbox;
-            base.gd_transform = gd_transform;
             base.img_eraser = img_eraser;
             this.zhezhao = this.zheZhao;
             base.zhezhaotop = this.zhezhaotop;

@@ -18,7 +18,7 @@ namespace CameraUILib
             InitializeComponent();
             base.gd_stroke = gd_stroke;
             base.vbox = vbox;
-            base.gd_transform = gd_transform;
+            this.zhezhao = this.zheZhao;
             base.img_eraser = img_eraser;
         }
 
