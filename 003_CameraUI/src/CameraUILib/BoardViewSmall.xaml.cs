@@ -100,6 +100,7 @@ namespace CameraUILib
             mjpegDecoder = new MjpegDecoder();
             mjpegDecoder.FrameReady += MjpegDecoder_FrameReady;
             mjpegDecoder.Error += MjpegDecoder_Error;
+            videoUrl = configHelper.SelectConfig("videoUrl");
             mjpegDecoder.ParseStream(new Uri(videoUrl));
             #endregion
 

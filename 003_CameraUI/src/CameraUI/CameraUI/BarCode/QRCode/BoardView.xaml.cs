@@ -99,6 +99,7 @@ namespace CameraUILib
             mjpegDecoder = new MjpegDecoder();
             mjpegDecoder.FrameReady += MjpegDecoder_FrameReady;
             mjpegDecoder.Error += MjpegDecoder_Error;
+            videoUrl = configHelper.SelectConfig("videoUrl");
             mjpegDecoder.ParseStream(new Uri(videoUrl));
         }
 
