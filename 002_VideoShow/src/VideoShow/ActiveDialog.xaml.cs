@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using VideoShow.Events;
+using VideoShow2.Events;
 
 namespace VideoShow
 {

@@ -118,7 +118,7 @@ namespace VideoShow
         private void Btn_pointer_Checked(object sender, RoutedEventArgs e)
         {
             PopupHelper.CloseCurrentPopup();
-            ((MainWindow)Application.Current.MainWindow).SetPenMode(PenMode.Pointer);
+            ((MainWindow)Application.Current.MainWindow).SetPenMode(PenMode.POINTER);
         }
 
         private void Btn_pen_Click(object sender, RoutedEventArgs e)
@@ -136,7 +136,7 @@ namespace VideoShow
 
         private void Btn_pen_Checked(object sender, RoutedEventArgs e)
         {
-            ((MainWindow)Application.Current.MainWindow).SetPenMode(PenMode.Pen);
+            ((MainWindow)Application.Current.MainWindow).SetPenMode(PenMode.PEN);
         }
 
         private void Btn_pen_Unchecked(object sender, RoutedEventArgs e)
@@ -165,7 +165,7 @@ namespace VideoShow
         private void Btn_eraser_Checked(object sender, RoutedEventArgs e)
         {
             PopupHelper.CloseCurrentPopup();
-            ((MainWindow)Application.Current.MainWindow).SetPenMode(PenMode.Eraser);
+            ((MainWindow)Application.Current.MainWindow).SetPenMode(PenMode.ERASER);
         }
 
         private void Btn_eraser_Unchecked(object sender, RoutedEventArgs e)
@@ -199,6 +199,7 @@ namespace VideoShow
         private void Btn_record_Click(object sender, RoutedEventArgs e)
         {
             PopupHelper.CloseCurrentPopup();
+            MainWindow.Instance.pipieSend("ShowRecord");
         }
         public void LaunchExe()
         {
@@ -213,6 +214,45 @@ namespace VideoShow
                 // 启动目标exe文件
                 Process.Start(exePath);
             }
+        }
+
+        private void Btn_language_Click(object sender, RoutedEventArgs e)
+        {
+            PopupHelper.CloseCurrentPopup();
+            new LanguageDialog() { Owner = Application.Current.MainWindow }.ShowDialog();
+        }
+
+        private void Btn_wifi_Click(object sender, RoutedEventArgs e)
+        {
+            PopupHelper.CloseCurrentPopup();
+            new wifiSetting() { Owner = Application.Current.MainWindow }.ShowDialog();
+        }
+
+        private void Btn_feedback_Click(object sender, RoutedEventArgs e)
+        {
+            PopupHelper.CloseCurrentPopup();
+            new VideoShow.feedback.FeedBackDialog() { Owner = Application.Current.MainWindow }.ShowDialog();
+        }
+
+        private void Btn_ocr_Click(object sender, RoutedEventArgs e)
+        {
+            PopupHelper.CloseCurrentPopup();
+            LaunchExe();
+        }
+
+        private void PenWidth_Checked(object sender, RoutedEventArgs e)
+        {
+            MainWindow.Instance.SetPenWidth(int.Parse(((RadioButton)sender).Tag.ToString()));
+        }
+
+        private void PenColor_Checked(object sender, RoutedEventArgs e)
+        {
+            MainWindow.Instance.SetPenColor((Color)ColorConverter.ConvertFromString(((RadioButton)sender).Tag.ToString()));
+        }
+
+        private void Btn_clear_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow.Instance.ClearBoardData();
         }
 
         private void Btn_picture_Click(object sender, RoutedEventArgs e)

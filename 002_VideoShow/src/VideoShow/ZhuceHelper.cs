@@ -9,7 +9,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using System.Management;
-using VideoShow.Events;
+using VideoShow2.Events;
 
 namespace VideoShow
 {

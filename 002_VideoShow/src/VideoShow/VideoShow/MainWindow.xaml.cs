@@ -51,7 +51,7 @@ namespace VideoShow
         private int CountDownNum = 0;
         private int cameraIndex = 0;
         public static List<BaseBoard> BaseBoards = new List<BaseBoard>();
-        private static PenMode currentPenMode = PenMode.mouse;
+        private static PenMode currentPenMode = PenMode.POINTER;
         private static int currentPenWidth = 5;
         private static Color currentPenColor = (Color)ColorConverter.ConvertFromString("#E02020");
 
@@ -79,6 +79,8 @@ namespace VideoShow
                 CameraHelper.cameraElement.Camera.FirstVideoFrameCame += Camera_FirstVideoFrameCame;
 
                 BaseBoards.Add(boardView);
+                boardView.PreviewMouseWheel += (s, e) => SmallMode(boardView.ContentScale > 1);
+                boardView.ManipulationDelta += (s, e) => SmallMode(boardView.ContentScale > 1);
                 testTimer.Interval = new TimeSpan(0, 10, 0);
                 testTimer.Tick += TestTimer_Tick;
 
@@ -353,12 +355,12 @@ namespace VideoShow
             if (isOpen == true)
             {
                 gridimage1.Visibility = Visibility.Visible;
-                dispatcherTimer.Start();
+                dispatcherTimer?.Start();
             }
             else
             {
                 gridimage1.Visibility = Visibility.Collapsed;
-                dispatcherTimer.Stop();
+                dispatcherTimer?.Stop();
             }
         }
 
@@ -710,6 +712,7 @@ namespace VideoShow
             {
                 Rotate(ros);
             }
+            Process.Start(AppDomain.CurrentDomain.BaseDirectory + "VideoShow2.exe", CameraHelper.GetInIValue("app", "language"));
 
 
         }
@@ -1427,6 +1430,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ImageEnhance();
+                SmallMode(boardView.ContentScale > 1);
                 this.opt_bottom.CanBottomHit(true);
             }
             // 停止计时
@@ -1442,6 +1446,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ImagenoEnhance();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
 
@@ -1451,6 +1456,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ZoomAuto();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
         public void ZoomIn()
@@ -1459,6 +1465,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ZoomIn();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
         public void ZoomOut()
@@ -1467,6 +1474,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ZoomOut();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
         /// <summary>

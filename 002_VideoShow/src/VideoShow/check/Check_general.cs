@@ -1,5 +1,3 @@
-using VideoShow.model;
-
 namespace VideoShow.check
 {
     public enum CheckingStatus

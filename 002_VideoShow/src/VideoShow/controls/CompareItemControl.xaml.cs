@@ -18,7 +18,7 @@ namespace VideoShow.controls
         {
             this.InitializeComponent();
 
-            imageView.SetPenMode(CameraUILib.PenMode.Draw);
+            imageView.SetPenMode(CameraUILib.PenMode.PEN);
 
             MainWindow.AddImageBoareView(imageView);
         }

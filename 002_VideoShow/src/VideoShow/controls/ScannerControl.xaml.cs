@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using VideoShow.custom;
 using ZXing;
 using Rectangle = System.Drawing.Rectangle;
 using Size = System.Drawing.Size;
