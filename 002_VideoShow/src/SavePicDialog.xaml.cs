@@ -207,6 +207,11 @@ namespace VideoShow
             }
         }
 
+        private void Btn_saveSet_Click(object sender, RoutedEventArgs e)
+        {
+            borderSavePic.Visibility = Visibility.Visible;
+        }
+
         private void CloseButtonPic_Click(object sender, RoutedEventArgs e)
         {
             borderSavePic.Visibility = Visibility.Collapsed;
@@ -290,7 +295,7 @@ namespace VideoShow
             }
 
             var language = CamHelper.CameraHelper.GetInIValue("app", "language");
-            if (string.IsNullOrEmpty(language))
+            if (string.IsNullOrEmpty(language) || language == "zh")
             {
                 MessageBox.Show("保存成功", "提示", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
 

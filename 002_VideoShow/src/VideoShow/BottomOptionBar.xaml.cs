@@ -274,6 +274,7 @@ namespace VideoShow
         private void btn_PicCut_Click(object sender, RoutedEventArgs e)
         {
             ScreenCapture.CaptureScreen();
+            _clipboardMonitor.ClipboardChanged -= ClipboardMonitor_ClipboardChanged;
             _clipboardMonitor.ClipboardChanged += ClipboardMonitor_ClipboardChanged;
         }
 

@@ -1130,7 +1130,7 @@ namespace VideoShow
                     ImageCorrection imageCorrection = new ImageCorrection();
 
                     var dic = imageCorrection.Job(currentSnap, cutMode, tempPathinit);
-                    if (dic == null)
+                    if (dic == null || dic.Count < 1)
                     {
                         dic = new Dictionary<int, BitmapSource>();
                         dic.Add(0, currentSnap);

@@ -28,6 +28,7 @@ namespace VideoShow.controls
             compareControl = this;
              
             listbox.ItemsSource = collection;
+            listboxCam.ItemsSource = CamCollection;
         }
 
         private void Listbox_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
@@ -211,6 +212,7 @@ namespace VideoShow.controls
 
             CamCompareItem item = ck.Tag as CamCompareItem;
 
+            MainWindow.Instance.AddCompareItem(item.CamName);
             updateOutButtonSataus();
         }
 

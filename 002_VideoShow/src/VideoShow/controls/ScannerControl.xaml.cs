@@ -79,11 +79,10 @@ namespace VideoShow.controls
                     Bitmap b = null;
                         Dispatcher.Invoke(() =>{
                         b = ((MainWindow)Application.Current.MainWindow).GetCameraGrap();
-                        b.Save("D:/aac.jpg");
                     });
 
 
-                    var result = reader.Decode(b);
+                    var result = b == null ? null : reader.Decode(b);
                         if (result != null)
                         {
                             Dispatcher.Invoke(() =>

@@ -37,6 +37,12 @@ namespace CameraUILib
                 }));
             });
         }
+        //对比摄像头画面（VIEWBIN.CamGridItem）
+        public void SetSource(UIElement source)
+        {
+            gd_img.Children.Insert(0, source);
+        }
+
         //加载完图片源后触发批注笔迹刷新
         public override void ReloadView()
         {
