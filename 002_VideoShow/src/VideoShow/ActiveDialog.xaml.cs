@@ -112,7 +112,7 @@ namespace VideoShow
             try
             {
                 zhuceHelper.Zhu();
-                zhuceHelper.CreatRegedit1("codeStr", activationModel.jihuocode);
+                zhuceHelper.CreatRegedit1(activationModel.jihuocode, "codeStr");
                 GlobalEvents.GlobalEvent_Setkeys -= GlobalEvent_Setkeys;
                 GlobalEvents.GlobalEvent_ReJihuoServer -= GlobalEvent_ReJihuoServer;
                 GlobalEvents.GlobalEvent_JihuoServer -= GlobalEvent_JihuoServer;
