@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SharpVectors.Converters;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -36,7 +37,7 @@ namespace VideoShow.controls
             {
                 gd_user.Children.Remove(Image); 
 
-                foreach(CompareItemControl item in  gd_main.Children){
+                foreach(CompareItemControl item in  gd_main.Children.OfType<CompareItemControl>()){
                       
 
                     GeneralTransform gt = item.TransformToAncestor(gd_main);
@@ -134,7 +135,7 @@ namespace VideoShow.controls
             item.PreviewMouseDown += Item_PreviewMouseDown;
             item.PreviewStylusDown += Item_PreviewStylusDown;
             CamCompareItems.Add(item); 
-            RefreshGrid2();
+            RefreshGrid();
         }
 
         /// <summary>
@@ -156,8 +157,10 @@ namespace VideoShow.controls
             gd_main.RowDefinitions.Clear();
             gd_main.ColumnDefinitions.Clear();
 
+            List<FrameworkElement> items = new List<FrameworkElement>(compareItems);
+            items.AddRange(CamCompareItems);
             int rows;int columns;
-            countToRowColumn(compareItems.Count, out rows, out columns);
+            countToRowColumn(items.Count, out rows, out columns);
             for (int r =0;r< rows; r++)
             {
                 gd_main.RowDefinitions.Add(new RowDefinition());
@@ -172,9 +175,9 @@ namespace VideoShow.controls
             {
                 for (int c = 0; c < columns; c++)
                 {
-                    if (i< compareItems.Count)
+                    if (i< items.Count)
                     {
-                        FrameworkElement item =compareItems[i];
+                        FrameworkElement item =items[i];
                         gd_main.Children.Add(item);
                         Grid.SetRow(item, r);
                         Grid.SetColumn(item, c);
