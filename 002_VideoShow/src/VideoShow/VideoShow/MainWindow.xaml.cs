@@ -51,7 +51,7 @@ namespace VideoShow
         private int CountDownNum = 0;
         private int cameraIndex = 0;
         public static List<BaseBoard> BaseBoards = new List<BaseBoard>();
-        private static PenMode currentPenMode = PenMode.mouse;
+        private static PenMode currentPenMode = PenMode.POINTER;
         private static int currentPenWidth = 5;
         private static Color currentPenColor = (Color)ColorConverter.ConvertFromString("#E02020");
 
@@ -79,6 +79,8 @@ namespace VideoShow
                 CameraHelper.cameraElement.Camera.FirstVideoFrameCame += Camera_FirstVideoFrameCame;
 
                 BaseBoards.Add(boardView);
+                boardView.PreviewMouseWheel += (s, e) => SmallMode(boardView.ContentScale > 1);
+                boardView.ManipulationDelta += (s, e) => SmallMode(boardView.ContentScale > 1);
                 testTimer.Interval = new TimeSpan(0, 10, 0);
                 testTimer.Tick += TestTimer_Tick;
 
@@ -353,12 +355,12 @@ namespace VideoShow
             if (isOpen == true)
             {
                 gridimage1.Visibility = Visibility.Visible;
-                dispatcherTimer.Start();
+                dispatcherTimer?.Start();
             }
             else
             {
                 gridimage1.Visibility = Visibility.Collapsed;
-                dispatcherTimer.Stop();
+                dispatcherTimer?.Stop();
             }
         }
 
@@ -710,6 +712,7 @@ namespace VideoShow
             {
                 Rotate(ros);
             }
+            Process.Start(AppDomain.CurrentDomain.BaseDirectory + "VideoShow2.exe", CameraHelper.GetInIValue("app", "language"));
 
 
         }
@@ -1133,7 +1136,7 @@ namespace VideoShow
                     ImageCorrection imageCorrection = new ImageCorrection();
 
                     var dic = imageCorrection.Job(currentSnap, cutMode, tempPathinit);
-                    if (dic == null)
+                    if (dic == null || dic.Count < 1)
                     {
                         dic = new Dictionary<int, BitmapSource>();
                         dic.Add(0, currentSnap);
@@ -1430,6 +1433,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ImageEnhance();
+                SmallMode(boardView.ContentScale > 1);
                 this.opt_bottom.CanBottomHit(true);
             }
             // 停止计时
@@ -1445,6 +1449,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ImagenoEnhance();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
 
@@ -1454,6 +1459,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ZoomAuto();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
         public void ZoomIn()
@@ -1462,6 +1468,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ZoomIn();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
         public void ZoomOut()
@@ -1470,6 +1477,7 @@ namespace VideoShow
             if (board != null)
             {
                 board.ZoomOut();
+                SmallMode(boardView.ContentScale > 1);
             }
         }
         /// <summary>

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using VideoShow.custom;
 using ZXing;
 using Rectangle = System.Drawing.Rectangle;
 using Size = System.Drawing.Size;
@@ -79,11 +78,10 @@ namespace VideoShow.controls
                     Bitmap b = null;
                         Dispatcher.Invoke(() =>{
                         b = ((MainWindow)Application.Current.MainWindow).GetCameraGrap();
-                        b.Save("D:/aac.jpg");
                     });
 
 
-                    var result = reader.Decode(b);
+                    var result = b == null ? null : reader.Decode(b);
                         if (result != null)
                         {
                             Dispatcher.Invoke(() =>
