@@ -1493,6 +1493,8 @@ namespace VideoShow
             this.currentCameraInfo = camera;
             if (camera.Name != "无线展台")
             {
+                this.boardView.stopMjpegDecoder();
+                this.boardView.CamWifishow(false);
                 this.boardView.StartCamera(this.currentCameraInfo);
                 boardView.SetPenWidth(3);
             }
