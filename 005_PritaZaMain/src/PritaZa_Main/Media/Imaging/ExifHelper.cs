@@ -35,11 +35,12 @@ namespace PritaZa.Media.Imaging
 				return filePath;
 			}
 
+			var format = image.RawFormat;
 			image.RotateFlip(flip);
 			image.RemovePropertyItem(OrientationId);
 			Directory.CreateDirectory(destDir);
 			var rotatedPath = Path.Combine(destDir, Guid.NewGuid() + Path.GetExtension(filePath));
-			image.Save(rotatedPath, image.RawFormat);
+			image.Save(rotatedPath, format);
 			return rotatedPath;
 		}
 
