@@ -96,7 +96,7 @@ namespace VideoShow.menu
                 ComboBoxItem item = com_cameras.SelectedItem as ComboBoxItem;
                 if (item.Tag != null)
                 {
-                    if (((MainWindow)Application.Current.MainWindow).currentCameraInfo != null && ((CameraInfo)item.Tag).DevicePath != ((MainWindow)Application.Current.MainWindow).currentCameraInfo.DevicePath)
+                    if (((MainWindow)Application.Current.MainWindow).currentCameraInfo == null || ((CameraInfo)item.Tag).DevicePath != ((MainWindow)Application.Current.MainWindow).currentCameraInfo.DevicePath)
                     {
 
                         CameraHelper.SetLastCameraIndex(com_cameras.SelectedIndex);

@@ -80,7 +80,7 @@ namespace VideoShow
 
                 BaseBoards.Add(boardView);
                 boardView.PreviewMouseWheel += (s, e) => SmallMode(boardView.ContentScale > 1);
-                boardView.ManipulationDelta += (s, e) => SmallMode(boardView.ContentScale > 1);
+                boardView.AddHandler(UIElement.ManipulationDeltaEvent, new EventHandler<ManipulationDeltaEventArgs>((s, e) => SmallMode(boardView.ContentScale > 1)), true);
                 testTimer.Interval = new TimeSpan(0, 10, 0);
                 testTimer.Tick += TestTimer_Tick;
 
@@ -712,6 +712,7 @@ namespace VideoShow
             {
                 Rotate(ros);
             }
+            this.opt_bottom.SetPointerSelect();
             Process.Start(AppDomain.CurrentDomain.BaseDirectory + "VideoShow2.exe", CameraHelper.GetInIValue("app", "language"));
 
 
@@ -1139,7 +1140,7 @@ namespace VideoShow
                     if (dic == null || dic.Count < 1)
                     {
                         dic = new Dictionary<int, BitmapSource>();
-                        dic.Add(0, currentSnap);
+                        dic.Add(0, new FormatConvertedBitmap(currentSnap, PixelFormats.Bgr24, null, 0));
                     }
 
 

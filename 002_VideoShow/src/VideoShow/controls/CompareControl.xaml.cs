@@ -221,6 +221,7 @@ namespace VideoShow.controls
             CheckBox ck = sender as CheckBox;
             CamCompareItem item = ck.Tag as CamCompareItem; 
 
+            MainWindow.Instance.RemoveCompareItem(item.CamName);
             updateOutButtonSataus2();
         }
 

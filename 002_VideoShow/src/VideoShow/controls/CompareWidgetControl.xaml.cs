@@ -228,8 +228,15 @@ namespace VideoShow.controls
                 RefreshGrid();
                 GC.Collect();
             }
+            CompareItemCamControl camItem = CamCompareItems.Find(p => p.ID == id);
+            if (camItem != null)
+            {
+                MainWindow.RemoveImageBoareView(camItem.imageView);
+                CamCompareItems.Remove(camItem);
+                RefreshGrid();
+            }
 
-            if (compareItems.Count==0)
+            if (compareItems.Count==0 && CamCompareItems.Count == 0)
             {
                 this.Visibility = Visibility.Collapsed;
             }
