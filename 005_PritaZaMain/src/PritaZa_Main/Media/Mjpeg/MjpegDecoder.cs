@@ -31,11 +31,6 @@ namespace PritaZa.Media.Mjpeg
 		}
 
 		/// <summary>
-		/// 最近一帧的 JPEG 数据
-		/// </summary>
-		public byte[] CurrentFrame { get; private set; }
-
-		/// <summary>
 		/// 在后台线程读取视频流
 		/// </summary>
 		public void ParseStream(Uri uri)
@@ -134,7 +129,6 @@ namespace PritaZa.Media.Mjpeg
 						{
 							return;
 						}
-						CurrentFrame = data;
 						FrameReady?.Invoke(this, new FrameReadyEventArgs(data));
 						continue;
 					}
