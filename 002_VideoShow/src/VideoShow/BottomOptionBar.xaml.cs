@@ -199,7 +199,14 @@ namespace VideoShow
         private void Btn_record_Click(object sender, RoutedEventArgs e)
         {
             PopupHelper.CloseCurrentPopup();
-            MainWindow.Instance.pipieSend("ShowRecord");
+            if (Process.GetProcessesByName("VideoShow2").Length == 0)
+            {
+                Process.Start(AppDomain.CurrentDomain.BaseDirectory + "VideoShow2.exe", CameraHelper.GetInIValue("app", "language"));
+            }
+            else
+            {
+                MainWindow.Instance.pipieSend("ShowRecord");
+            }
         }
         public void LaunchExe()
         {

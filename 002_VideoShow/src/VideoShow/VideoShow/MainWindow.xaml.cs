@@ -689,18 +689,27 @@ namespace VideoShow
         {
 
 
-            var pwduse = GetUSBDevices();
-            if (pwduse != 0)
+            try
             {
-                var activeDialog = new ActiveDialog();
-                activeDialog.Owner = this;
-                var res = activeDialog.ShowDialog();
-
-                if (res == false)
+                var pwduse = GetUSBDevices();
+                if (pwduse != 0)
                 {
-                    Application.Current.Shutdown();
-                    return;
+                    var activeDialog = new ActiveDialog();
+                    activeDialog.Owner = this;
+                    var res = activeDialog.ShowDialog();
+
+                    if (res == false)
+                    {
+                        Application.Current.Shutdown();
+                        return;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Window_Loaded:" + ex.Message);
+                Application.Current.Shutdown();
+                return;
             }
             DeviceServiceManager.UsbDeviceUpdated.AddDeviceChangedHook(this);
             DeviceServiceManager.UsbDeviceUpdated.DeviceUpdated += UsbDeviceUpdated_DeviceUpdated;
@@ -713,7 +722,6 @@ namespace VideoShow
                 Rotate(ros);
             }
             this.opt_bottom.SetPointerSelect();
-            Process.Start(AppDomain.CurrentDomain.BaseDirectory + "VideoShow2.exe", CameraHelper.GetInIValue("app", "language"));
 
 
         }
