@@ -38,10 +38,31 @@ namespace VideoShow.Tests
             // Job 把 G > 0 换成 90 - G，G < 0 换成 -90 - G
             double level = InclineAngle(en, 0);
             Assert.InRange(90 - Math.Abs(level), 0, 1);
-            double tilted = InclineAngle(en, 20);
-            Assert.InRange(90 - tilted, 19, 21);
-            Assert.Equal(tilted, InclineAngle(en, 20));
+            // 15 与 -4 度时 Canny 的阶梯边没有间隙就连不成 100 px 的线段
+            foreach (float tilt in new float[] { 20, 15, -4 })
+            {
+                double tilted = InclineAngle(en, tilt);
+                Assert.InRange(tilted > 0 ? 90 - tilted : -90 - tilted, tilt - 1, tilt + 1);
+                Assert.Equal(tilted, InclineAngle(en, tilt));
+            }
             Assert.Equal(level, InclineAngle(en, 0));
+        }
+
+        [Fact]
+        public void Enhance_FrameWithNoPage_CornersAreThePictureItself()
+        {
+            Enhance en = new Enhance();
+            Mat small = (Mat)Call(en, "ScaleImage", new Mat(1080, 1920, MatType.CV_8UC3, Scalar.All(0)), 480);
+            double level = (double)Call(en, "GetInclineAngle", small);
+            object[] turn = { small, null, level > 0 ? 90 - level : -90 - level };
+            Call(en, "ChangeInclineAngle", turn);
+            object[] lines = { turn[1], null, null };
+            Call(en, "GetLines", lines);
+            // 没有纸：角点取图片自己的边，Job 的缩放为 1
+            Enhance.PointXY lefttop = (Enhance.PointXY)lines[1];
+            Enhance.PointXY rightbtom = (Enhance.PointXY)lines[2];
+            Assert.Equal(small.Cols, rightbtom.X - lefttop.X);
+            Assert.Equal(small.Rows, rightbtom.Y - lefttop.Y);
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace ZalmeVo
 
             lefttop = new PointXY(0, 0);
             rightbtom = new PointXY(0, 0);
-            Getleftline(lineSegmentPoints,out lefttop,out rightbtom);
+            Getleftline(lineSegmentPoints, src.Size(), out lefttop, out rightbtom);
             Console.WriteLine("pointlefttop" + lefttop?.ToString());
             Console.WriteLine("pointrightbot" + rightbtom?.ToString());
         }
@@ -104,7 +104,7 @@ namespace ZalmeVo
         /// <summary>
         /// 取直线最左上边和最右下边的点
         /// </summary>
-        private void Getleftline(List<LineSegmentPoint> lineSegments , out PointXY lefttop, out PointXY rightbtom)
+        private void Getleftline(List<LineSegmentPoint> lineSegments , OpenCvSharp.Size size, out PointXY lefttop, out PointXY rightbtom)
         {
             lefttop = new PointXY(double.MaxValue, double.MaxValue);
             rightbtom = new PointXY(0, 0);
@@ -133,8 +133,11 @@ namespace ZalmeVo
                 }
             }
 
-            if (rightbtom.Y == 0) { rightbtom.Y = move_h; }
-            if (lefttop.X == 0) { lefttop.X = move_w; }
+            // 没找到的边取图片自己在画布上的边
+            if (rightbtom.X == 0) { rightbtom.X = size.Width - move_w; }
+            if (rightbtom.Y == 0) { rightbtom.Y = size.Height - move_h; }
+            if (lefttop.X == double.MaxValue) { lefttop.X = move_w; }
+            if (lefttop.Y == double.MaxValue) { lefttop.Y = move_h; }
         }
 
 
@@ -181,7 +184,7 @@ namespace ZalmeVo
             double angle = 0.0;
             Mat dst = new Mat();
             Cv2.Canny(p, dst, 100, 255);
-            List<LineSegmentPoint> linesP = Cv2.HoughLinesP(dst, 1, PI / 180, 100, 100).ToList();
+            List<LineSegmentPoint> linesP = Cv2.HoughLinesP(dst, 1, PI / 180, 100, 100, 10).ToList();
             double result = 0;
             Point2d begin = new Point2d(1, 0);
             List<double> doubles = new List<double>();
