@@ -40,7 +40,7 @@ namespace DirectShowLib
             "Stand-in USB Camera",
             @"@device:pnp:\\?\usb#vid_0000&pid_0001&mi_00#standin#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global",
             new[] { new VideoFormat(800, 600, 16), new VideoFormat(640, 480, 24), new VideoFormat(1280, 720, 24),
-                    new VideoFormat(1920, 1080, 24), new VideoFormat(2592, 1944, 24) });
+                    new VideoFormat(1920, 1080, 24), new VideoFormat(2592, 1944, 24), new VideoFormat(5472, 3648, 24) });
 
         private DsDevice(string name, string devicePath, VideoFormat[] formats)
         {

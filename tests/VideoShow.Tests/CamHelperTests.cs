@@ -31,7 +31,7 @@ namespace VideoShow.Tests
             Assert.Equal(device.DevicePath, Assert.Single(new VideoInputService().GetDevicesInfo()).DevicePath);
 
             // 16位的800x600被24位格式取代，按宽度排序
-            Assert.Equal(new[] { "640*480", "1280*720", "1920*1080", "2592*1944" },
+            Assert.Equal(new[] { "640*480", "1280*720", "1920*1080", "2592*1944", "5472*3648" },
                 CameraHelper.GetCameraResolutions(info.DevicePath).Select(r => r.ToString()));
             Assert.True(CameraHelper.TryGetFitestResolution(info, Res(1920, 1080), out CamResolution r));
             Assert.Equal(Res(1920, 1080), r);

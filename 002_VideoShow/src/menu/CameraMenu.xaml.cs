@@ -13,7 +13,7 @@ namespace VideoShow.menu
     /// </summary>
     public partial class CameraMenu : PopupEx
     {
-        private bool isHightQua = true;
+        private bool isHightQua = CameraHelper.checkSettingResoution();
         private bool t = false;
         public CameraMenu()
         {
@@ -70,7 +70,9 @@ namespace VideoShow.menu
             if (isHightQua)
             {
                 isHightQua = false;
+                CameraHelper.SetInIValue("app", "showHighResolution", "0");
                 ((MainWindow)Application.Current.MainWindow).RestartCamera();
+                updateResolution(((MainWindow)Application.Current.MainWindow).currentCameraInfo);
             }
 
 
@@ -85,7 +87,9 @@ namespace VideoShow.menu
             if (!isHightQua)
             {
                 isHightQua = true;
+                CameraHelper.SetInIValue("app", "showHighResolution", "1");
                 ((MainWindow)Application.Current.MainWindow).RestartCamera();
+                updateResolution(((MainWindow)Application.Current.MainWindow).currentCameraInfo);
             }
         }
 

@@ -1494,6 +1494,7 @@ namespace VideoShow
         /// </summary>
         public void RestartCamera()
         {
+            this.currentCameraInfo.CurrentResolution = new CamResolution();
             this.boardView.StartCamera(this.currentCameraInfo);
         }
 
