@@ -79,6 +79,14 @@ namespace VideoShow.controls
                     break;
                 }
             }
+            foreach (CamCompareItem item in CamCollection)
+            {
+                if (item.CamName == id)
+                {
+                    item.IsSelected = false;
+                    break;
+                }
+            }
         }
 
         private void Btn_out_Click(object sender, RoutedEventArgs e)
@@ -203,6 +211,10 @@ namespace VideoShow.controls
         #region 对接legacy
         public void AddCamSource(string CameraName)
         {  
+            if (CameraName == "无线展台")
+            {
+                return;
+            }
             CamCollection.Add(new CamCompareItem() { index = CamCollection.Count + 1, CamName = CameraName }); 
         }
 

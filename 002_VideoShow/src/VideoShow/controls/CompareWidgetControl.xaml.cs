@@ -104,6 +104,10 @@ namespace VideoShow.controls
         /// <param name="source"></param>
         public void AddCompareItem(string id,BitmapSource source)
         {
+            if (compareItems.Exists(p => p.ID == id))
+            {
+                return;
+            }
             this.Visibility = Visibility.Visible;
 
             foreach (CompareItemControl item2 in compareItems)
@@ -124,6 +128,10 @@ namespace VideoShow.controls
         //</summary>
         public void AddCompareItem(string id)
         {
+            if (CamCompareItems.Exists(p => p.ID == id))
+            {
+                return;
+            }
             this.Visibility = Visibility.Visible;
 
             foreach (CompareItemCamControl item2 in CamCompareItems)
@@ -146,6 +154,10 @@ namespace VideoShow.controls
         private void Item_PreviewStylusDown(object sender, StylusDownEventArgs e)
         {
             foreach (CompareItemControl item in compareItems)
+            {
+                item.SetSelected(item == sender);
+            }
+            foreach (CompareItemCamControl item in CamCompareItems)
             {
                 item.SetSelected(item == sender);
             }
@@ -214,6 +226,10 @@ namespace VideoShow.controls
         private void Item_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             foreach (CompareItemControl item in compareItems)
+            {
+                item.SetSelected(item == sender);
+            }
+            foreach (CompareItemCamControl item in CamCompareItems)
             {
                 item.SetSelected(item == sender);
             }

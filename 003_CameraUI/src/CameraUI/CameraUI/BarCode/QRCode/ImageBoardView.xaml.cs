@@ -24,11 +24,16 @@ namespace CameraUILib
 
         public void SetSource(BitmapSource source)
         {
-            gd_img.Children.Insert(0, new Image()
+            SetSource(new Image()
             {
                 Source = source,
                 Stretch = System.Windows.Media.Stretch.None,
             });
+        }
+        //对比摄像头画面（VIEWBIN.CamGridItem）
+        public void SetSource(UIElement source)
+        {
+            gd_img.Children.Insert(0, source);
             //强制刷新批注主线
             Task.Factory.StartNew(()=> {
                 Thread.Sleep(1500);
@@ -37,12 +42,6 @@ namespace CameraUILib
                 }));
             });
         }
-        //对比摄像头画面（VIEWBIN.CamGridItem）
-        public void SetSource(UIElement source)
-        {
-            gd_img.Children.Insert(0, source);
-        }
-
         //加载完图片源后触发批注笔迹刷新
         public override void ReloadView()
         {
