@@ -105,8 +105,9 @@ namespace Stubs.WirelessCamera
                 {
                     return;
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
+                    // the listener was stopped (ObjectDisposedException is one too)
                     return;
                 }
                 lock (clients)
@@ -139,7 +140,7 @@ namespace Stubs.WirelessCamera
             catch (IOException)
             {
             }
-            catch (ObjectDisposedException)
+            catch (InvalidOperationException)
             {
             }
             finally
