@@ -35,7 +35,7 @@ namespace DirectShowLib
 
     public class DsDevice
     {
-        // 替身摄像头：24位RGB的几种格式，以及一种16位YUY2格式
+        // 替身摄像头：24位RGB的几种格式，以及一种16位格式
         private static readonly DsDevice StandInCamera = new DsDevice(
             "Stand-in USB Camera",
             @"@device:pnp:\\?\usb#vid_0000&pid_0001&mi_00#standin#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global",

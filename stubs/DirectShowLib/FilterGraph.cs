@@ -1,6 +1,7 @@
 // Stand-in for DirectShowLib's filter graph (FilterGraph/IFilterGraph2, IBaseFilter, DsFindPin, IPin,
 // IEnumMediaTypes, AMMediaType, VideoInfoHeader, BitmapInfoHeader): the stand-in camera's capture pin
-// enumerates its formats as AMMediaTypes whose formatPtr holds a real unmanaged VIDEOINFOHEADER.
+// enumerates its formats as AMMediaTypes whose formatPtr holds a real unmanaged VIDEOINFOHEADER
+// (the BITMAPINFOHEADER size, width, height and bit count filled in).
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -113,7 +114,6 @@ namespace DirectShowLib
 
     internal class MediaTypeEnumerator : IEnumMediaTypes
     {
-        private const int FramesPerSecond = 30;
         private readonly VideoFormat[] _formats;
         private int _next;
 
@@ -143,20 +143,14 @@ namespace DirectShowLib
         // 格式块用CoTaskMem分配，由调用方负责释放（VideoInputService未释放）
         private static IntPtr ToVideoInfoHeader(VideoFormat format)
         {
-            int imageSize = format.Width * format.Height * format.BitCount / 8;
             var header = new VideoInfoHeader
             {
-                BitRate = imageSize * 8 * FramesPerSecond,
-                AvgTimePerFrame = 10000000L / FramesPerSecond,
                 BmiHeader = new BitmapInfoHeader
                 {
                     Size = Marshal.SizeOf(typeof(BitmapInfoHeader)),
                     Width = format.Width,
                     Height = format.Height,
-                    Planes = 1,
-                    BitCount = format.BitCount,
-                    Compression = format.BitCount == 16 ? 0x32595559 : 0, // 'YUY2' : BI_RGB
-                    ImageSize = imageSize
+                    BitCount = format.BitCount
                 }
             };
             IntPtr ptr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(VideoInfoHeader)));

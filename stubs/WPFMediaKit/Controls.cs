@@ -179,9 +179,9 @@ namespace WPFMediaKit.DirectShow.Controls
             OnPlayer(() => SetValue(property, VideoCapturePlayer.GetValue(property)));
         }
 
+        // 静帧没有电源频闪
         public void SetPowerlineFrequency(PowerlineFrequency frequency)
         {
-            OnPlayer(() => VideoCapturePlayer.PowerlineFrequency = frequency);
         }
 
         private void SetValue(Enum property, int value)

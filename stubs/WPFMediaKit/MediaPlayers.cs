@@ -26,8 +26,7 @@ namespace WPFMediaKit.DirectShow
 {
     public enum PowerlineFrequency
     {
-        Frequency50Hz = 1,
-        Frequency60Hz = 2
+        Frequency50Hz = 1
     }
 }
 
@@ -84,8 +83,6 @@ namespace WPFMediaKit.DirectShow.MediaPlayers
         internal DsDevice Device { get; private set; }
 
         internal BitmapSource Frame { get; private set; }
-
-        internal PowerlineFrequency PowerlineFrequency { get; set; }
 
         internal void Open(DsDevice device, int width, int height)
         {

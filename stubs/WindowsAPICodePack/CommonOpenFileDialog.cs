@@ -22,23 +22,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     {
         public CommonFileDialogFilter(string displayName, string extensionList)
         {
-            DisplayName = displayName;
-            // "*.jpg;*.png" 或 "jpg,png" 都写成 "*.jpg;*.png"
-            Extensions = extensionList.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(p => p.Trim().TrimStart('*', '.'))
-                .Select(p => "*." + p)
-                .ToList();
+            // 调用方给的是 "*.jpg;*.png" 形式
+            FilterString = displayName + " (" + extensionList + ")|" + extensionList;
         }
 
-        public string DisplayName { get; }
-
-        public IList<string> Extensions { get; }
-
-        internal string ToFilterString()
-        {
-            string patterns = string.Join(";", Extensions);
-            return DisplayName + " (" + patterns + ")|" + patterns;
-        }
+        internal string FilterString { get; }
     }
 
     public class CommonOpenFileDialog
@@ -62,19 +50,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public CommonFileDialogResult ShowDialog(Window ownerWindow)
         {
             fileNames.Clear();
-            string initial = InitialDirectoryShellContainer?.ParsingName;
             if (IsFolderPicker)
             {
                 using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
                 {
-                    if (string.IsNullOrEmpty(initial))
-                    {
-                        dialog.RootFolder = Environment.SpecialFolder.MyComputer;
-                    }
-                    else
-                    {
-                        dialog.SelectedPath = initial;
-                    }
+                    dialog.RootFolder = Environment.SpecialFolder.MyComputer;
                     var owner = new OwnerHandle(ownerWindow == null ? IntPtr.Zero : new WindowInteropHelper(ownerWindow).Handle);
                     if (dialog.ShowDialog(owner) != System.Windows.Forms.DialogResult.OK)
                     {
@@ -89,8 +69,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 {
                     Multiselect = Multiselect,
                     ReadOnlyChecked = EnsureReadOnly,
-                    InitialDirectory = initial ?? "",
-                    Filter = string.Join("|", Filters.Select(p => p.ToFilterString()))
+                    Filter = string.Join("|", Filters.Select(p => p.FilterString))
                 };
                 if (dialog.ShowDialog(ownerWindow) != true)
                 {

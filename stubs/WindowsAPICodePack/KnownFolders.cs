@@ -5,17 +5,10 @@ namespace Microsoft.WindowsAPICodePack.Shell
 {
     public class ShellContainer
     {
-        internal ShellContainer(string parsingName)
-        {
-            ParsingName = parsingName;
-        }
-
-        /// <summary>文件系统路径；没有路径的虚拟文件夹为 null</summary>
-        public string ParsingName { get; }
     }
 
     public static class KnownFolders
     {
-        public static ShellContainer Computer { get; } = new ShellContainer(null);
+        public static ShellContainer Computer { get; } = new ShellContainer();
     }
 }
