@@ -200,6 +200,36 @@ namespace VideoShow.controls
         }
 
 
+        private void RefreshGrid2()
+        {
+            int rows; int columns;
+            countToRowColumn(CamCompareItems.Count+compareItems.Count, out rows, out columns);
+
+
+            for (int r = 0; r < rows; r++)
+            {
+                 gd_main.RowDefinitions.Add(new RowDefinition());
+            }
+            for (int c = 0; c < columns; c++)
+            {
+                 gd_main.ColumnDefinitions.Add(new ColumnDefinition());
+            }
+
+            int i = 0; 
+
+                if (i < CamCompareItems.Count)
+                {
+                FrameworkElement item = CamCompareItems[i];
+
+                gd_main.Children.Add(item);
+
+                Grid.SetRow(item, 2);
+                    Grid.SetColumn(item, 2);
+                }
+                
+            
+        }
+
         public void RemoveCompareItem(string id)
         {
             CompareItemControl item = compareItems.Find(p => p.ID == id);
