@@ -17,6 +17,7 @@ namespace VideoShow.Server
             try
             {
                 Thread t = new Thread(new ParameterizedThreadStart(ServerThread));
+                t.IsBackground = true;
                 t.Start();
                 Console.WriteLine("Server started");
             }
@@ -30,12 +31,12 @@ namespace VideoShow.Server
         {
             for (int i = 0; i < 1000; i++)
             {
-                using (var server = new NamedPipeServerStream("WifiLess"))
+                try
                 {
-                    server.WaitForConnection();
-                    Console.WriteLine("Client connected.");
-                    try
+                    using (var server = new NamedPipeServerStream("WifiLess"))
                     {
+                        server.WaitForConnection();
+                        Console.WriteLine("Client connected.");
                         using (var reader = new StreamReader(server))
                         {
                             string messageFromClient;
@@ -60,10 +61,10 @@ namespace VideoShow.Server
                             }
                         }
                     }
-                    catch (IOException e)
-                    {
-                        Console.WriteLine("ERROR: " + e.Message);
-                    }
+                }
+                catch (IOException e)
+                {
+                    Console.WriteLine("ERROR: " + e.Message);
                 }
             }
         }

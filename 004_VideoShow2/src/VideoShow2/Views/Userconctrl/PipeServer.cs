@@ -33,16 +33,16 @@ namespace VideoShow2
         {
 
             for (int i=0;i<1000;i++) {
-                using (var pipeServer = new NamedPipeServerStream("MyPipe"))
+                try
                 {
-                    pipeServer.WaitForConnection();
-
-
-                    Console.WriteLine("Client connected.");
-
-                    // Đọc dữ liệu từ client
-                    try
+                    using (var pipeServer = new NamedPipeServerStream("MyPipe"))
                     {
+                        pipeServer.WaitForConnection();
+
+
+                        Console.WriteLine("Client connected.");
+
+                        // Đọc dữ liệu từ client
                         using (StreamReader reader = new StreamReader(pipeServer))
                         {
                             string line;
@@ -78,10 +78,10 @@ namespace VideoShow2
                             }
                         }
                     }
-                    catch (IOException e)
-                    {
-                        Console.WriteLine("ERROR: " + e.Message);
-                    }
+                }
+                catch (IOException e)
+                {
+                    Console.WriteLine("ERROR: " + e.Message);
                 }
             }
            
