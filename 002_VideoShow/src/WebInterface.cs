@@ -58,6 +58,7 @@ namespace VideoShow.Server
             if (cmdSend(netshCheckHost).Contains("客户端数      : 1") || cmdSend(netshCheckHost).Contains("客户端数      : 2")|| cmdSend(netshCheckHost).Contains("客户端数      : 3"))
             {
                 wifiList = cmdGetIp();
+                if (wifiList.Count == 0) return;//地址表里还没有客户端的IP，下次再查
                 UpdateComboBox(wifiList);
                 dispatcherTimer.Stop();
             }
