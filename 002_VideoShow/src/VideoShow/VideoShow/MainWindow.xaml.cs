@@ -1091,7 +1091,7 @@ namespace VideoShow
         public async void TackPicture()
         {
             BitmapSource currentSnap;
-            if (this.currentCameraInfo.Name == "无线展台")
+            if (this.currentCameraInfo?.Name == "无线展台")
             {
                 currentSnap = boardView.bitmapImage;
 
