@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -111,7 +112,7 @@ namespace VideoShow
 
         }
 
-        private async void SendMessageTobb(string Exepath)
+        private async Task<string> SendMessageTobb(string Exepath)
         {
             // 读取原始文件的尺寸
             using (var originalBitmap = new Bitmap(Exepath))
@@ -160,12 +161,13 @@ namespace VideoShow
                         // 等待独占锁定
                         await semaphoreSlim.WaitAsync();
                         // 发送数据
-                        await NamedPipeHelpService.PipeSendDataAsync(1, pixelData, bmpData.Width, bmpData.Height);
+                        return await NamedPipeHelpService.PipeSendDataAsync(1, pixelData, bmpData.Width, bmpData.Height);
 
                     }
                     catch (Exception ex)
                     {
                         await Console.Out.WriteLineAsync(ex.Message);
+                        return null;
                     }
                     finally
                     {
@@ -180,7 +182,7 @@ namespace VideoShow
 
         }
 
-        private void Send_Click(object sender, RoutedEventArgs e)
+        private async void Send_Click(object sender, RoutedEventArgs e)
         {
             List<CompareItem> data = list.Where(p => p.IsSelected).ToList();
             if (data == null || data.Count == 0)
@@ -197,7 +199,11 @@ namespace VideoShow
 
                     if (sourceFile.Exists)
                     {
-                        SendMessageTobb(item.path);
+                        if (await SendMessageTobb(item.path) != "发送成功")
+                        {
+                            MessageBox.Show("发送失败", "提示", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
+                            return;
+                        }
                         Console.WriteLine("发送图片" + item.path + "成功");
                     }
 
