@@ -144,7 +144,7 @@ namespace CamHelper
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -238,7 +238,7 @@ namespace CamHelper
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
         /// <summary>
@@ -253,7 +253,7 @@ namespace CamHelper
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new System.Drawing.Bitmap(outStream);
+                bitmap = new System.Drawing.Bitmap(new MemoryStream(outStream.ToArray()));//Bitmap 用到流的整个生命周期
             }
             return bitmap;
         }
