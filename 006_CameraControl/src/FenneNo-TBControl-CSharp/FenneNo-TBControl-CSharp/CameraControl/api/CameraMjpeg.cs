@@ -96,48 +96,48 @@ namespace CameraControl
 
         public System.Windows.Media.Stretch Stretch
         {
-            get { return (Stretch)GetValue(CameraElement.StretchProperty); }
-            set { SetValue(CameraElement.StretchProperty, value); }
+            get { return (Stretch)GetValue(CameraMjpeg.StretchProperty); }
+            set { SetValue(CameraMjpeg.StretchProperty, value); }
         }
 
         public bool IsFreeze
         {
-            get { return (bool)GetValue(CameraElement.IsFreezeProperty); }
+            get { return (bool)GetValue(CameraMjpeg.IsFreezeProperty); }
             private set
             {
-                SetValue(CameraElement.IsFreezeProperty, value);
+                SetValue(CameraMjpeg.IsFreezeProperty, value);
                 OnPropertyChanged("IsFreeze");
             }
         }
 
         public DsDevice Device
         {
-            get { return (DsDevice)GetValue(CameraElement.DeviceProperty); }
-            set { SetValue(CameraElement.DeviceProperty, value); }
+            get { return (DsDevice)GetValue(CameraMjpeg.DeviceProperty); }
+            set { SetValue(CameraMjpeg.DeviceProperty, value); }
         }
 
         public int ResolutionDesireWidth
         {
-            get { return (int)GetValue(CameraElement.ResolutionDesireWidthProperty); }
-            set { SetValue(CameraElement.ResolutionDesireWidthProperty, value); }
+            get { return (int)GetValue(CameraMjpeg.ResolutionDesireWidthProperty); }
+            set { SetValue(CameraMjpeg.ResolutionDesireWidthProperty, value); }
         }
 
         public int ResolutionDesireHeight
         {
-            get { return (int)GetValue(CameraElement.ResolutionDesireHeightProperty); }
-            set { SetValue(CameraElement.ResolutionDesireHeightProperty, value); }
+            get { return (int)GetValue(CameraMjpeg.ResolutionDesireHeightProperty); }
+            set { SetValue(CameraMjpeg.ResolutionDesireHeightProperty, value); }
         }
 
         public bool EnableLavDecoder
         {
-            get { return (bool)GetValue(CameraElement.EnableLavDecoderProperty); }
-            set { SetValue(CameraElement.EnableLavDecoderProperty, value); }
+            get { return (bool)GetValue(CameraMjpeg.EnableLavDecoderProperty); }
+            set { SetValue(CameraMjpeg.EnableLavDecoderProperty, value); }
         }
 
         public bool CanAutoPreview
         {
-            get { return (bool)GetValue(CameraElement.CanAutoPreviewProperty); }
-            set { SetValue(CameraElement.CanAutoPreviewProperty, value); }
+            get { return (bool)GetValue(CameraMjpeg.CanAutoPreviewProperty); }
+            set { SetValue(CameraMjpeg.CanAutoPreviewProperty, value); }
         }
 
         /// <summary>
