@@ -141,7 +141,7 @@ namespace CameraUILib
                 {
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
-                        cameraWifi.Source = e.BitmapImage;
+                        cameraWifi.Source = MirrorImage(e.BitmapImage);
                     }, System.Windows.Threading.DispatcherPriority.Background);//优化加载速度 使用Invoke异步
                 }
 

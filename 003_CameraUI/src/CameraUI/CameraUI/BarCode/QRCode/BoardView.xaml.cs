@@ -129,7 +129,7 @@ namespace CameraUILib
                 {
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
-                        cameraWifi.Source = e.BitmapImage;
+                        cameraWifi.Source = MirrorImage(e.BitmapImage);
                     }, DispatcherPriority.Background);
                 }
 
