@@ -100,6 +100,10 @@ namespace VideoShow.controls
             {
                 item.IsSelected = false;
             }
+            foreach (CamCompareItem item in CamCollection)
+            {
+                item.IsSelected = false;
+            }
             updateOutButtonSataus();
             
         }
@@ -225,7 +229,7 @@ namespace VideoShow.controls
             CamCompareItem item = ck.Tag as CamCompareItem;
 
             MainWindow.Instance.AddCompareItem(item.CamName);
-            updateOutButtonSataus();
+            updateOutButtonSataus2();
         }
 
         private void CamCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e)
