@@ -427,7 +427,7 @@ namespace VideoShow2.Views
                 screenwidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
                 screenheiget = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
 
-                ResolutionRatio = 3840 / screenwidth;
+                ResolutionRatio = 3840.0 / screenwidth;
                 StaticShareDatas.ResolutionRatio = ResolutionRatio;
 
                 this.Height = screenheiget;
