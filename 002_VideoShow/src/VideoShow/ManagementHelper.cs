@@ -74,10 +74,10 @@ namespace VideoShow
                     return false;
                 if (CM_Get_Device_ID_Size(out size, pareDevInst, CM_LOCATE_DEVNODE_NORMAL) != CR_SUCCESS)
                     return false;
-                var deviceIdSP = new char[size];
-                if (CM_Get_Device_ID(pareDevInst, deviceIdSP, size, 0) != CR_SUCCESS)
+                var deviceIdSP = new char[size + 1];//ID长度不含结尾的空字符
+                if (CM_Get_Device_ID(pareDevInst, deviceIdSP, size + 1, 0) != CR_SUCCESS)
                     return false;
-                parentDeviceId = new string(deviceIdSP);
+                parentDeviceId = new string(deviceIdSP, 0, size);
                 System.Console.WriteLine("父类：" + parentDeviceId);
                 return true;
             }
