@@ -89,7 +89,11 @@ namespace MediaDevice.Services.Videos
                         }
                         mediaTypes.Next(1, mediaTypeses, pointer);
                     }
+                    Marshal.ReleaseComObject(mediaTypes);
+                    Marshal.ReleaseComObject(outpin);
                 }
+                Marshal.ReleaseComObject(filter);
+                Marshal.ReleaseComObject(graph2);
             }
             catch (Exception exception)
             {
