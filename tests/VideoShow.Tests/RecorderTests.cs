@@ -14,7 +14,7 @@ namespace VideoShow.Tests
     {
         private static string Here([CallerFilePath] string path = "") => path;
 
-        private static readonly string Src = Path.Combine(Path.GetDirectoryName(Here()), "..", "..", "004_VideoShow2", "src", "VideoShow2");
+        private static readonly string Src = Path.Combine(Path.GetDirectoryName(Here()), "..", "..", "VideoShow2");
 
         [Theory]
         [InlineData("zh-CN")]

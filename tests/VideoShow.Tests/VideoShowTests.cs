@@ -13,7 +13,7 @@ namespace VideoShow.Tests
     public class VideoShowTests
     {
         private static readonly string Root = FindRoot();
-        private static readonly string Src = Path.Combine(Root, "002_VideoShow", "src");
+        private static readonly string Src = Path.Combine(Root, "VideoShow");
 
         private static string FindRoot()
         {
@@ -28,7 +28,7 @@ namespace VideoShow.Tests
         // VideoShow.exe 运行的代码（VideoShow2 有自己的配置）
         private static IEnumerable<string> Sources(params string[] patterns)
         {
-            return Directory.GetDirectories(Root, "00*").Where(d => !d.Contains("004_VideoShow2"))
+            return new[] { "VideoShow", "CameraUILib", "CamHelper", "CameraControl", "PritaZa", "ZalmeVo", "MediaDevice" }.Select(d => Path.Combine(Root, d))
                 .SelectMany(d => patterns.SelectMany(p => Directory.GetFiles(d, p, SearchOption.AllDirectories)))
                 .Where(f => !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
                 .Select(File.ReadAllText);
@@ -44,8 +44,8 @@ namespace VideoShow.Tests
         {
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
             // App.xaml 合并的字典与 setLanguage 换上的字典都要在
-            var app = File.ReadAllText(Path.Combine(Src, "VideoShow", "App.xaml"));
-            var main = File.ReadAllText(Path.Combine(Src, "VideoShow", "VideoShow", "MainWindow.xaml.cs"));
+            var app = File.ReadAllText(Path.Combine(Src, "App.xaml"));
+            var main = File.ReadAllText(Path.Combine(Src, "MainWindow.xaml.cs"));
             var merged = Regex.Match(app, "Source=\"(/lang/[^\"]+)\"").Groups[1].Value;
             var dicts = Regex.Matches(main, "\"(/lang/[^\"]+)\"").Select(m => m.Groups[1].Value).Append(merged).Distinct().ToList();
             Assert.Equal(2, dicts.Count);
