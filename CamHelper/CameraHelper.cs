@@ -83,8 +83,7 @@ namespace CamHelper
                 {
                     Stopwatch sw = new Stopwatch();
                     sw.Start();
-                    IVideoInputService service = DeviceServiceManager.VideoInputService;
-                    IList<Resolution> resolutions = (service != null ? service.GetAllAvailableResolution(devicePath) : null);
+                    IList<Resolution> resolutions = DeviceServiceManager.VideoInputService?.GetAllAvailableResolution(devicePath);
                     sw.Stop();
                     if (resolutions != null && resolutions.Any())
                     {
