@@ -141,7 +141,7 @@ namespace CamHelper
             CamResolution defaultRe = new CamResolution();
             if (resolutions.Count == 0)
             {
-                resolutions.Add(new CamResolution { Width = 1920, Height = 1080 });
+                resolutions.Add(ReservedValues.InitResolution);
             }
             if (info.CurrentResolution.Width == 0)
             {
