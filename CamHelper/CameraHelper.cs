@@ -183,12 +183,12 @@ namespace CamHelper
             }
 
             List<CamResolution> camera_final = new List<CamResolution>();
-            List<CamResolution> res1 = GetCameraResolutions(info.DevicePath).OrderBy(r => r.DimensionSum()).ToList();
+            List<CamResolution> allResolutions = GetCameraResolutions(info.DevicePath).OrderBy(r => r.DimensionSum()).ToList();
             info.AllResolutions.Clear();
-            info.AllResolutions.AddRange(res1);
-            if (res1 != null && res1.Any())
+            info.AllResolutions.AddRange(allResolutions);
+            if (allResolutions != null && allResolutions.Any())
             {
-                CamResolution max = res1.LastOrDefault();
+                CamResolution max = allResolutions.LastOrDefault();
                 List<CamResolution> reservedRee = new List<CamResolution> { max };
                 if (ReservedValues.Resolutions.Any(d => d.Width == max.Width && d.Height == max.Height))
                 {
@@ -203,7 +203,7 @@ namespace CamHelper
                     List<CamResolution> final = new List<CamResolution>();
                     reservedRee.ForEach(d =>
                     {
-                        if (TryGetFitestResolutionWithList(info, d, res1, out CamResolution r))
+                        if (TryGetFitestResolutionWithList(info, d, allResolutions, out CamResolution r))
                         {
                             final.Add(r);
                         }
