@@ -301,8 +301,8 @@ namespace CamHelper
         /// <returns></returns>
         public static bool GetUseLaba()
         {
-            string path = CameraHelper.GetInIValue("app", "laba");
-            return String.IsNullOrEmpty(path) || bool.Parse(path);
+            string value = CameraHelper.GetInIValue("app", "laba");
+            return String.IsNullOrEmpty(value) || bool.Parse(value);
         }
 
         /// <summary>
@@ -320,8 +320,8 @@ namespace CamHelper
         /// <returns></returns>
         public static bool GetUseMic()
         {
-            string path = CameraHelper.GetInIValue("app", "mic");
-            return String.IsNullOrEmpty(path) || bool.Parse(path);
+            string value = CameraHelper.GetInIValue("app", "mic");
+            return String.IsNullOrEmpty(value) || bool.Parse(value);
         }
 
         /// <summary>
