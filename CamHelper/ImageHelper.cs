@@ -185,16 +185,16 @@ namespace CamHelper
                 //设置相反的高宽
                 if (angle == 90 || angle == 270)
                 {
-                    w = x;
-                    h = y;
+                    h = x;
+                    w = y;
                 }
                 else
                 {
-                    w = y;
-                    h = x;
+                    h = y;
+                    w = x;
                 }
 
-                RenderTargetBitmap rtb = new RenderTargetBitmap(h, w, 96, 96, PixelFormats.Pbgra32);
+                RenderTargetBitmap rtb = new RenderTargetBitmap(w, h, 96, 96, PixelFormats.Pbgra32);
                 rtb.Render(dv);
                 bitmapSource = BitmapFrame.Create(rtb) as BitmapSource;
             }
