@@ -196,7 +196,7 @@ namespace CamHelper
 
                 RenderTargetBitmap rtb = new RenderTargetBitmap(w, h, 96, 96, PixelFormats.Pbgra32);
                 rtb.Render(dv);
-                bitmapSource = BitmapFrame.Create(rtb) as BitmapSource;
+                bitmapSource = BitmapFrame.Create(rtb);
             }
             return bitmapSource;
 
