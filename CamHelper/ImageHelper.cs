@@ -269,12 +269,12 @@ namespace CamHelper
                 throw new FileNotFoundException("找不到图片文件");
             }
             System.Windows.Media.Imaging.BitmapImage resultImage;
-            using (Stream memoryStream = new FileStream(imagePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (Stream stream = new FileStream(imagePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 System.Windows.Media.Imaging.BitmapImage bmp = new System.Windows.Media.Imaging.BitmapImage();
                 bmp.BeginInit();
                 bmp.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-                bmp.StreamSource = memoryStream;
+                bmp.StreamSource = stream;
                 bmp.EndInit();
                 resultImage = bmp;
             }
