@@ -322,11 +322,11 @@ namespace CamHelper
                     {
 
                         double aspectRatio = sourceImage.Width / sourceImage.Height;
-                        int desHeight = 200;
-                        double desWidth = desHeight / aspectRatio;
+                        int desWidth = 200;
+                        double desHeight = desWidth / aspectRatio;
 
                         //generate Thumb image
-                        CreateThumbPicture(sourceFile, thumbfile, desHeight, (int)desWidth);//create thumb picture
+                        CreateThumbPicture(sourceFile, thumbfile, desWidth, (int)desHeight);//create thumb picture
                     }
                 }
                 catch (Exception ex)
