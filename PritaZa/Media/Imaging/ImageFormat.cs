@@ -115,9 +115,9 @@ namespace PritaZa.Media.Imaging
 
 				for (var index = 0; index < CachedImageFormatProviderList.Count; index++)
 				{
-					var formatProvider1 = CachedImageFormatProviderList[index];
+					var cachedProvider = CachedImageFormatProviderList[index];
 					ImageFormat target;
-					if (!formatProvider1.ImageFormat.TryGetTarget(out target))
+					if (!cachedProvider.ImageFormat.TryGetTarget(out target))
 					{
 						CachedImageFormatProviderList.RemoveAt(index);
 						index--;
