@@ -140,7 +140,7 @@ namespace CamHelper
                 {
                     path = path + ".jpg";
                 }
-                new TransformedBitmap(bitmapSource, transformGroup).SaveToFile1(path, true);
+                new TransformedBitmap(bitmapSource, transformGroup).SaveToFile(path, true);
             }
             catch (Exception)
             {
@@ -349,7 +349,7 @@ namespace CamHelper
             bitmapImage.DecodePixelHeight = heigt;
             bitmapImage.UriSource = new Uri(sourcePath, UriKind.RelativeOrAbsolute);
             bitmapImage.EndInit();
-            bitmapImage.SaveToFile1(desPath, true);
+            bitmapImage.SaveToFile(desPath, true);
 
             if (File.Exists(desPath))
             {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
-using PritaZa.Diagnostics.Annotations;
 using PritaZa.Native.Win32;
 using DrawingImageFormat = System.Drawing.Imaging.ImageFormat;
 
@@ -75,44 +74,6 @@ namespace PritaZa.Media.Imaging
             return bitmapImage;
         }
 
-        //无进度
-        public static void SaveToFile2([NotNull] this BitmapSource bitmap,
-                                       ImageFormat format, 
-                                       string fileName, bool overwrite = false)
-        {
-            if (bitmap is null)
-            {
-                throw new ArgumentNullException(nameof(bitmap));
-            }
-
-            if (File.Exists(fileName) && !overwrite)
-            {
-                throw new IOException("File " + fileName + " already Exists.");
-            }
-            BitmapEncoder encoder = format.CreateEncoder() 
-                ?? throw new NotSupportedException(format.Name + " format is not supported.");
-            encoder.Frames ??= new System.Collections.Generic.List<BitmapFrame>();
-            encoder.Frames.Add(BitmapFrame.Create(bitmap));
-            using Stream fileStream = File.Create(fileName);
-
-            encoder.Save(fileStream);
-        }
-
-
-        /// <summary>
-        /// 保存到文件
-        /// </summary>
-        /// <param name="bitmap"></param>
-        /// <param name="fileName">支持的格式： jpg， png， jpeg，bmp，gif，tif/tiff</param>
-        /// <param name="overwrite"></param>
-        /// <exception cref="NotSupportedException"></exception>
-        public static void SaveToFile1(this BitmapSource bitmap, string fileName, bool overwrite = false)
-        {
-            ImageFormat format = ImageFormat.FromFileName(fileName);
-            SaveToFile2(bitmap, format??ImageFormat.Png, fileName,overwrite);
-        }
-
-
         /// <summary>
         /// 转换影像档格式
         /// </summary>
@@ -130,7 +91,7 @@ namespace PritaZa.Media.Imaging
                 img.StreamSource = memoryStream;
                 img.EndInit();
 
-                img.SaveToFile1(targetFileName, true);
+                img.SaveToFile(targetFileName, true);
             }
         }
     }
