@@ -10,7 +10,7 @@ namespace PritaZa.Media.Mjpeg
 	public class FrameReadyEventArgs : EventArgs
 	{
 		private readonly object syncRoot = new object();
-		private object bitmapImage;
+		private BitmapImage bitmapImage;
 
 		public FrameReadyEventArgs(byte[] frameBuffer)
 		{
@@ -32,7 +32,7 @@ namespace PritaZa.Media.Mjpeg
 					{
 						bitmapImage = Decode(FrameBuffer, 0, 0);
 					}
-					return (BitmapImage)bitmapImage;
+					return bitmapImage;
 				}
 			}
 		}
