@@ -29,8 +29,7 @@ namespace CameraControl
         /// <param name="propertyName"></param>
         protected virtual void OnPropertyChanged(string propertyName = null)
         {
-            var handler = PropertyChanged;
-            handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #endregion

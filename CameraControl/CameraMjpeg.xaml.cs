@@ -152,9 +152,7 @@ namespace CameraControl
         {
             get
             {
-                var clipboardData = camera?.CameraImage;
-
-                return clipboardData;
+                return camera?.CameraImage;
             }
         }
 
