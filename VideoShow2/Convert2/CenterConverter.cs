@@ -9,10 +9,9 @@ namespace VideoShow2.Convert2
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Double dObj; dObj = (Double)value;
+            Double dObj = (Double)value;
             var pm = System.Convert.ToDouble(parameter);
-            Double result;
-            return result = (dObj - pm) / 2;
+            return (dObj - pm) / 2;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
