@@ -1,12 +1,13 @@
 using System;
 using System.Globalization;
 using System.Windows;
+using System.Windows.Data;
 
 namespace VideoShow2.Convert2
 {
-    public class ImageRectConverter
+    public class ImageRectConverter : IMultiValueConverter
     {
-        public object ConvertA(object[] values, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             if (values.Length == 2 && values[0] is Double && values[1] is Double)
             {
@@ -17,7 +18,7 @@ namespace VideoShow2.Convert2
                 return DependencyProperty.UnsetValue;
         }
 
-        public object[] ConvertBackA(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }
