@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace VideoShow2.Convert2
+namespace VideoShow2.Converters
 {
     public class CenterConverter : IValueConverter
     {

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 
-namespace VideoShow2.Convert2
+namespace VideoShow2.Converters
 {
     public class ImageRectConverter : IMultiValueConverter
     {
