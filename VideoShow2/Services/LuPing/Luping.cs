@@ -45,8 +45,8 @@ namespace VideoShow2.Services.LuPing
         public static int CapH = 720;
         public static int CapW = 1280;
         static bool show = true;
-        static float offsetx = (float)(1280) / CapW;
-        static float offsety = (float)(720) / CapH;
+        static float offsetx = 1280f / CapW;
+        static float offsety = 720f / CapH;
         static int counts = 900000;
         static string[] strings = { "1" };
         static int videonum = 0;
@@ -349,9 +349,9 @@ namespace VideoShow2.Services.LuPing
                 Init(0);
 
                 System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.PrimaryScreen;
-                double width = screen.Bounds.Width;
-                double height = screen.Bounds.Height;
-                SetBitRate(0, Convert.ToInt32(1048576));
+                int width = screen.Bounds.Width;
+                int height = screen.Bounds.Height;
+                SetBitRate(0, 1048576);
                 if (width >= 3840)
                 {
                     ZhenLv = 10;
@@ -374,8 +374,8 @@ namespace VideoShow2.Services.LuPing
 
                 SetMicPattern(0, 0, 0);
 
-                SetRecordXYWH(0, 0, 0, (int)width, (int)height);
-                SetRecordFixSize(0, (int)width, (int)height);
+                SetRecordXYWH(0, 0, 0, width, height);
+                SetRecordFixSize(0, width, height);
             }
             catch (Exception ex)
             {
