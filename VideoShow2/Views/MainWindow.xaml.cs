@@ -26,7 +26,7 @@ namespace VideoShow2.Views
         private SolidColorBrush mygrad = new SolidColorBrush(Color.FromRgb(170, 170, 170));
 
         private VedioRecord vedioRecord;
-        private SetRecordContorl setRecordContorl1;
+        private SetRecordContorl setRecordContorl;
         private SaveRecord saveRecord;
 
 
@@ -356,19 +356,19 @@ namespace VideoShow2.Views
             if (e.Message == "setRecordContorl")
             {
                 //调用界面
-                if (setRecordContorl1 == null)
+                if (setRecordContorl == null)
                 {
-                    setRecordContorl1 = new SetRecordContorl();
+                    setRecordContorl = new SetRecordContorl();
 
-                    Canvas.SetLeft(this.setRecordContorl1, 1240);
-                    Canvas.SetTop(this.setRecordContorl1, 580);
+                    Canvas.SetLeft(this.setRecordContorl, 1240);
+                    Canvas.SetTop(this.setRecordContorl, 580);
 
-                    this.canvas1.Children.Add(this.setRecordContorl1);
-                    setRecordContorl1.Visibility = Visibility.Visible;
+                    this.canvas1.Children.Add(this.setRecordContorl);
+                    setRecordContorl.Visibility = Visibility.Visible;
 
                 }
 
-                Disshowboard(this.setRecordContorl1);
+                Disshowboard(this.setRecordContorl);
             }
 
             if (e.Message == "saveRecord")
@@ -395,9 +395,9 @@ namespace VideoShow2.Views
                 {
                     this.saveRecord.Visibility = Visibility.Hidden;
                 }
-                if (setRecordContorl1 != null)
+                if (setRecordContorl != null)
                 {
-                    this.setRecordContorl1.Visibility = Visibility.Hidden;
+                    this.setRecordContorl.Visibility = Visibility.Hidden;
                 }
           
 
