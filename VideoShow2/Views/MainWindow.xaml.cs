@@ -23,7 +23,7 @@ namespace VideoShow2.Views
 
         private Services.LuPing.Luping luping = null;
         private String langTypeNormal = "zh";
-        private SolidColorBrush mygrad = new SolidColorBrush(Color.FromRgb(170, 170, 170));
+        private SolidColorBrush grayBrush = new SolidColorBrush(Color.FromRgb(170, 170, 170));
 
         private VedioRecord vedioRecord;
         private SetRecordContorl setRecordContorl;
