@@ -2,17 +2,16 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace VideoShow2.Convert2
+namespace VideoShow2.Converters
 {
     public class CenterConverter : IValueConverter
     {
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Double dObj; dObj = (Double)value;
+            Double dObj = (Double)value;
             var pm = System.Convert.ToDouble(parameter);
-            Double result;
-            return result = (dObj - pm) / 2;
+            return (dObj - pm) / 2;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
