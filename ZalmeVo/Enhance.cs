@@ -41,8 +41,8 @@ namespace ZalmeVo
             Mat originImg = BitmapSourceConverter.ToMat(bitmapSource);
             Mat sourceimage = ScaleImage(originImg);
             imagedatas = new Imagedatas();
-            double angle1 = GetInclineAngle(sourceimage);
-            imagedatas.angle = angle1 > 0 ? 90 - GetInclineAngle(sourceimage) : -90 - GetInclineAngle(sourceimage);
+            double inclineAngle = GetInclineAngle(sourceimage);
+            imagedatas.angle = inclineAngle > 0 ? 90 - GetInclineAngle(sourceimage) : -90 - GetInclineAngle(sourceimage);
             ChangeInclineAngle(sourceimage, out scalerotateimg, imagedatas.angle);
             GetLines(scalerotateimg, out PointXY lefttop, out PointXY rightbtom);
             imagedatas.x1 = lefttop.X;
@@ -96,7 +96,7 @@ namespace ZalmeVo
 
             lefttop = new PointXY(0, 0);
             rightbtom = new PointXY(0, 0);
-            Getleftline(lineSegmentPoints, src.Size(), out lefttop, out rightbtom);
+            GetCornerPoints(lineSegmentPoints, src.Size(), out lefttop, out rightbtom);
             Console.WriteLine("pointlefttop" + lefttop?.ToString());
             Console.WriteLine("pointrightbot" + rightbtom?.ToString());
         }
@@ -104,29 +104,29 @@ namespace ZalmeVo
         /// <summary>
         /// 取直线最左上边和最右下边的点
         /// </summary>
-        private void Getleftline(List<LineSegmentPoint> lineSegments , OpenCvSharp.Size size, out PointXY lefttop, out PointXY rightbtom)
+        private void GetCornerPoints(List<LineSegmentPoint> lineSegments , OpenCvSharp.Size size, out PointXY lefttop, out PointXY rightbtom)
         {
             lefttop = new PointXY(double.MaxValue, double.MaxValue);
             rightbtom = new PointXY(0, 0);
             for (int i = 0; i < lineSegments.Count; i++)
             {
-                if (Math.Abs(lineSegments[i].P1.X- lineSegments[i].P2.X)<((double)20 )) 
+                if (Math.Abs(lineSegments[i].P1.X- lineSegments[i].P2.X)<20) 
                 { 
                     if (lineSegments[i].P2.X < lefttop.X) { lefttop.X = lineSegments[i].P2.X; }
                     if (lineSegments[i].P1.X < lefttop.X) { lefttop.X = lineSegments[i].P1.X; }
                 }
-                if (Math.Abs(lineSegments[i].P1.X - lineSegments[i].P2.X) < ((double)20))
+                if (Math.Abs(lineSegments[i].P1.X - lineSegments[i].P2.X) < 20)
                 {
                     if (lineSegments[i].P2.X > rightbtom.X) { rightbtom.X = lineSegments[i].P2.X; }
                     if (lineSegments[i].P1.X > rightbtom.X) { rightbtom.X = lineSegments[i].P1.X; }
                 }
 
-                if (Math.Abs(lineSegments[i].P1.Y - lineSegments[i].P2.Y) < ((double)20 ))
+                if (Math.Abs(lineSegments[i].P1.Y - lineSegments[i].P2.Y) < 20)
                 {
                     if (lineSegments[i].P2.Y < lefttop.Y) { lefttop.Y = lineSegments[i].P2.Y; }
                     if (lineSegments[i].P1.Y < lefttop.Y) { lefttop.Y = lineSegments[i].P1.Y; }
                 }
-                if (Math.Abs(lineSegments[i].P1.Y - lineSegments[i].P2.Y) < ((double)20 ))
+                if (Math.Abs(lineSegments[i].P1.Y - lineSegments[i].P2.Y) < 20)
                 {
                     if (lineSegments[i].P2.Y > rightbtom.Y) { rightbtom.Y = lineSegments[i].P2.Y; }
                     if (lineSegments[i].P1.Y > rightbtom.Y) { rightbtom.Y = lineSegments[i].P1.Y; }
@@ -194,9 +194,9 @@ namespace ZalmeVo
             {
                 for (int i = 0; i < linesP.Count; i++)
                 {
-                    double n = (begin.X * (linesP[i].P2 - linesP[i].P1).Y + begin.Y * (linesP[i].P2 - linesP[i].P1).X) / Math.Sqrt((double)((linesP[i].P2 - linesP[i].P1).X * (linesP[i].P2 - linesP[i].P1).X + (linesP[i].P2 - linesP[i].P1).Y * (linesP[i].P2 - linesP[i].P1).Y));
+                    double n = (begin.X * (linesP[i].P2 - linesP[i].P1).Y + begin.Y * (linesP[i].P2 - linesP[i].P1).X) / Math.Sqrt((linesP[i].P2 - linesP[i].P1).X * (linesP[i].P2 - linesP[i].P1).X + (linesP[i].P2 - linesP[i].P1).Y * (linesP[i].P2 - linesP[i].P1).Y);
                     Debug.WriteLine(n.ToString());
-                    doubles.Add((n));
+                    doubles.Add(n);
                 }
                 double aveTopKey = GetBucketMax(doubles, buckets1, 0);
                 double aveBotKey = GetBucketMax(doubles, buckets2, 0.02);

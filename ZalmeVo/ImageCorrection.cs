@@ -20,7 +20,6 @@ using Size2f = OpenCvSharp.Size2f;
 using Point2f = OpenCvSharp.Point2f;
 using ContourApproximationModes = OpenCvSharp.ContourApproximationModes;
 using Point = OpenCvSharp.Point;
-using Selection = OpenCvSharp.Rect;
 using RetrievalModes = OpenCvSharp.RetrievalModes;
 using System.Windows.Media.Imaging;
 
@@ -45,7 +44,7 @@ namespace ZalmeVo
             {
                 Mat sourceImage = new Mat(img, ImreadModes.Color);
                 Mat gray = new Mat();
-                int dilateSize = (sourceImage.Cols) > (sourceImage.Rows) ? ((sourceImage.Cols) / 300) : ((sourceImage.Rows) / 300);
+                int dilateSize = sourceImage.Cols > sourceImage.Rows ? sourceImage.Cols / 300 : sourceImage.Rows / 300;
                 if (dilateSize < 3) { dilateSize = 3; }
                 Mat dilateKernel = Cv2.GetStructuringElement(MorphShapes.Rect, new Size(dilateSize, dilateSize));
                 Cv2.MorphologyEx(sourceImage, gray, MorphTypes.Open, dilateKernel, iterations: 4, borderType: BorderTypes.Constant);
@@ -56,11 +55,11 @@ namespace ZalmeVo
                 Point[][] contours;
                 HierarchyIndex[] hierarchy;
                 Cv2.FindContours(cannyoutput, out contours, out hierarchy, RetrievalModes.External, ContourApproximationModes.ApproxSimple, new Point(0, 0));
-                if ((contours.Length) == 0)
+                if (contours.Length == 0)
                 {
                     return null;
                 }
-                if ((contours.Length) != 0)
+                if (contours.Length != 0)
                 {
                     double maxArea = 0;
                     int maxIndex = 0;
@@ -109,11 +108,11 @@ namespace ZalmeVo
                     }
                     if (cutmode==1&Out_BitmapSource!=null)
                     {
-                        Dictionary<int, BitmapSource> Out_BitmapSource1 = new Dictionary<int, BitmapSource>();
+                        Dictionary<int, BitmapSource> Out_LargestBitmapSource = new Dictionary<int, BitmapSource>();
                         if (Out_BitmapSource.Count < 1)
-                            return Out_BitmapSource1;
-                        Out_BitmapSource1.Add(0, Out_BitmapSource[maxIndex]);
-                        return Out_BitmapSource1;
+                            return Out_LargestBitmapSource;
+                        Out_LargestBitmapSource.Add(0, Out_BitmapSource[maxIndex]);
+                        return Out_LargestBitmapSource;
                     }
                     else if (cutmode == 2&Out_BitmapSource != null)
                         return Out_BitmapSource;
@@ -129,7 +128,7 @@ namespace ZalmeVo
         private Mat ScaleImage(Mat sourceimage, int num = 400)
         {
             Mat srcImage = new Mat();
-            div = (sourceimage.Cols) > (sourceimage.Rows) ? (((sourceimage.Cols) / num) == 0 ? 1 : ((sourceimage.Cols) / num)) : (((sourceimage.Rows) / num) == 0 ? 1 : ((sourceimage.Rows) / num));
+            div = sourceimage.Cols > sourceimage.Rows ? (sourceimage.Cols / num == 0 ? 1 : sourceimage.Cols / num) : (sourceimage.Rows / num == 0 ? 1 : sourceimage.Rows / num);
             Cv2.Resize(sourceimage, srcImage, new Size(sourceimage.Cols / div, sourceimage.Rows / div), 0, 0, InterpolationFlags.Linear);
             return srcImage;
         }
@@ -149,11 +148,11 @@ namespace ZalmeVo
             Point[][] contours;
             HierarchyIndex[] hierarchy;
             Cv2.FindContours(cannyoutput, out contours, out hierarchy, RetrievalModes.External, ContourApproximationModes.ApproxSimple, new Point(0, 0));
-            if ((contours.Length) == 0)
+            if (contours.Length == 0)
             {
                 return;
             }
-            if ((contours.Length) != 0)
+            if (contours.Length != 0)
             {
                 double maxArea = 0;
                 double area = 0;
