@@ -59,7 +59,7 @@ namespace CameraUILib
 		private bool isMuseDown;
 		private StrokeVisual currentStrokeVisual;
 		private List<UndoData> undoDatas = new List<UndoData>();
-		private List<VisualCanvas> pairs = new List<VisualCanvas>();
+		private List<VisualCanvas> strokeCanvases = new List<VisualCanvas>();
 		private Point lastPoint;
 		private List<int> touchIds = new List<int>();
 		private static int rectangleClear { get; set; } = 45;
@@ -88,10 +88,10 @@ namespace CameraUILib
 			// 触摸事件
 			this.PreviewTouchDown+=Window_TouchHandler;
 			string strRec = CamHelper.CameraHelper.GetInIValue("app", "rectangle");
-			int pageCount = 0; 
-			if ( int.TryParse(strRec, out pageCount))
+			int rectangle = 0; 
+			if ( int.TryParse(strRec, out rectangle))
 			{
-				rectangleClear = pageCount;
+				rectangleClear = rectangle;
 				SquareRect = rectangleClear * rectangleClear;
 			}
 			else
@@ -142,7 +142,7 @@ namespace CameraUILib
 			}
 			else if (touchIds.Count >= 2 && touchIds.Count <= 5 && penMode == PenMode.PEN)
 			{
-				Undo2();
+				UndoCurrentStroke();
 				PrePenModeFiveFinger = penMode;
 				SetPenMode(PenMode.POINTER);
 			}
@@ -189,8 +189,8 @@ namespace CameraUILib
 				currentStrokeVisual.AddPoint(x, y, true);
 				var visualCanvas = new VisualCanvas(currentStrokeVisual);
 				visualCanvas.RemoveSelfEvent += VisualCanvas_RemoveSelfEvent;// 绑定自删除事件---笔画快捷擦
-				// 键值对加入
-				this.pairs.Add(visualCanvas);
+				// 加入笔画集合
+				this.strokeCanvases.Add(visualCanvas);
 				gd_stroke.Children.Add(visualCanvas);
 				// 记录当前用于撤销
 				undoDatas.Add(new UndoData(visualCanvas));
@@ -202,7 +202,7 @@ namespace CameraUILib
 		/// </summary>
 		private void VisualCanvas_RemoveSelfEvent(VisualCanvas canvas)
 		{
-			pairs.Remove(canvas);
+			strokeCanvases.Remove(canvas);
 			gd_stroke.Children.Remove(canvas);
 		}
 
@@ -265,7 +265,7 @@ namespace CameraUILib
 					eraser_transform.X = point_t.X - img_eraser.Width / 2;
 					eraser_transform.Y = point_t.Y - img_eraser.Height / 2;
 					img_eraser.RenderTransform = eraser_transform;
-					foreach (var item in pairs)
+					foreach (var item in strokeCanvases)
 					{
 						item.EraserRect(new Rect(point.X, point.Y, img_eraser.Width, img_eraser.Height), ContentScale * VboxScale);
 					}
@@ -298,7 +298,7 @@ namespace CameraUILib
 			if (penMode == PenMode.ERASER)
 			{
 				UndoData undoData = new UndoData();
-				foreach (var item in pairs)
+				foreach (var item in strokeCanvases)
 				{
 					if (item.AddUndo())
 					{
@@ -372,7 +372,7 @@ namespace CameraUILib
 		/// <summary>
 		/// 撤销单个笔画
 		/// </summary>
-		public void Undo2()
+		public void UndoCurrentStroke()
 		{
 			var undoData = undoDatas.LastOrDefault();
 			if (undoData != null)
@@ -391,7 +391,7 @@ namespace CameraUILib
 		public void Disponse()
 		{
 			gd_stroke.Children.Clear();
-			pairs.Clear();
+			strokeCanvases.Clear();
 			undoDatas.Clear();
 		}
 
@@ -511,7 +511,7 @@ namespace CameraUILib
 		public void ClearBoardData()
 		{
 			gd_stroke.Children.Clear();
-			pairs.Clear();
+			strokeCanvases.Clear();
 			undoDatas.Clear();
 		}
 

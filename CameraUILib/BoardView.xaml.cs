@@ -239,10 +239,10 @@ namespace CameraUILib
             {
                 Point p = can_main.TranslatePoint(new System.Windows.Point(0, 0), Application.Current.MainWindow);
                 //获取屏幕缩放比例
-                PropertyInfo pInfo = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.Static | BindingFlags.NonPublic);
-                PropertyInfo pInfo1 = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic);
-                int dpiX = (int)pInfo.GetValue(null, null);
-                int dpi = (int)pInfo1.GetValue(null, null);
+                PropertyInfo dpiXProperty = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.Static | BindingFlags.NonPublic);
+                PropertyInfo dpiProperty = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic);
+                int dpiX = (int)dpiXProperty.GetValue(null, null);
+                int dpi = (int)dpiProperty.GetValue(null, null);
                 double scaleX = dpiX / 96D;
                 double scaleY = scaleX;
                 double X = (p.X + (can_main.ActualWidth - this.scannerWidth) / 2) * scaleX;

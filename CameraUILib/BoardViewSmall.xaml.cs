@@ -209,14 +209,14 @@ namespace CameraUILib
         /// </summary>
         private void StartCam(CameraInfo cameraInfo, CamResolution res, bool resetViewport = true)
         {
-            CamResolution begestres;
+            CamResolution resolution;
             if (cameraInfo != null && camera != null)
             {
-                if (CameraHelper.TryGetFitestResolution(cameraInfo, res, out begestres))
+                if (CameraHelper.TryGetFitestResolution(cameraInfo, res, out resolution))
                 {
-                    ((GeneralCameraInfo)cameraInfo).CurrentResolution = begestres;
+                    ((GeneralCameraInfo)cameraInfo).CurrentResolution = resolution;
                     ((WPFMediaKit.DirectShow.Controls.MediaElementBase)camera.Camera). FirstVideoFrameCame+=Camera_FirstVideoFrameCame;
-                    camera.StartPreview(cameraInfo.DevicePath, (int)begestres.Width, (int)begestres.Height, 20);
+                    camera.StartPreview(cameraInfo.DevicePath, (int)resolution.Width, (int)resolution.Height, 20);
                 }                
                 Task.Factory.StartNew(async () =>
                 {

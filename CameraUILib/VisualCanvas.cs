@@ -37,10 +37,10 @@ namespace CameraUILib
             return true;
         }
 
-        public bool EraserRect(Rect rect, double sec)
+        public bool EraserRect(Rect rect, double scale)
         {
             var mat = new Matrix();
-            mat.ScaleAt(1 / sec, 1 / sec, rect.X, rect.Y);
+            mat.ScaleAt(1 / scale, 1 / scale, rect.X, rect.Y);
             rect.Transform(mat);
 
             rect = new Rect(rect.X - rect.Width / 2, rect.Y - rect.Height / 2, rect.Width, rect.Height);
