@@ -433,7 +433,6 @@ namespace CameraUILib
 		protected override void OnManipulationStarting(ManipulationStartingEventArgs args)
 		{
 			args.ManipulationContainer = this;
-			var source = args.Source;
 			args.Handled = false;
 			base.OnManipulationStarting(args);
 		}
@@ -583,7 +582,7 @@ namespace CameraUILib
 
 			rt.CenterX = tt.X * ContentScale;
 			rt.CenterY = tt.Y * ContentScale;
-			st.ScaleX =(ContentScale) * data.sacle;
+			st.ScaleX = ContentScale * data.sacle;
 			st.ScaleY = ContentScale * data.sacle;
 			rt.Angle += data.angle;
 			enhanceangle += data.angle;

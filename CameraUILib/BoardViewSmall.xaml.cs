@@ -214,8 +214,8 @@ namespace CameraUILib
             {
                 if (CameraHelper.TryGetFitestResolution(cameraInfo, res, out resolution))
                 {
-                    ((GeneralCameraInfo)cameraInfo).CurrentResolution = resolution;
-                    ((WPFMediaKit.DirectShow.Controls.MediaElementBase)camera.Camera). FirstVideoFrameCame+=Camera_FirstVideoFrameCame;
+                    cameraInfo.CurrentResolution = resolution;
+                    camera.Camera.FirstVideoFrameCame+=Camera_FirstVideoFrameCame;
                     camera.StartPreview(cameraInfo.DevicePath, (int)resolution.Width, (int)resolution.Height, 20);
                 }                
                 Task.Factory.StartNew(async () =>
