@@ -10,7 +10,7 @@ using System.Windows.Media;
 namespace VideoShow.controls
 {
     /// <summary>
-    /// Interaction logic for CompareItemControl.xaml
+    /// Interaction logic for CompareItemCamControl.xaml
     /// </summary>
     public partial class CompareItemCamControl : UserControl
     {
