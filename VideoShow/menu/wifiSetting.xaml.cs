@@ -12,7 +12,7 @@ using VideoShow.Server;
 namespace VideoShow.menu
 {
     /// <summary>
-    /// wifisetting.xaml 的交互逻辑
+    /// wifiSetting.xaml 的交互逻辑
     /// </summary>
     public partial class wifiSetting : Window
     {
