@@ -30,7 +30,7 @@ namespace CameraUILib
                 Stretch = System.Windows.Media.Stretch.None,
             });
         }
-        //对比摄像头画面（VIEWBIN.CamGridItem）
+        //对比摄像头画面（VideoShow.controls.CamGridItem）
         public void SetSource(UIElement source)
         {
             gd_img.Children.Insert(0, source);

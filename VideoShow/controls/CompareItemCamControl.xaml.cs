@@ -14,7 +14,7 @@ namespace VideoShow.controls
     /// </summary>
     public partial class CompareItemCamControl : UserControl
     {
-        private VIEWBIN.CamGridItem viewChild;
+        private CamGridItem viewChild;
         public string ID { get; private set; }
 
         public CompareItemCamControl()
@@ -38,7 +38,7 @@ namespace VideoShow.controls
 
         private void regView()
         {
-            viewChild = new VIEWBIN.CamGridItem();
+            viewChild = new CamGridItem();
             if (string.IsNullOrEmpty(ID))
             {
                 MessageBox.Show($"Cam id为空");

@@ -2,7 +2,7 @@ using CamHelper;
 using CameraControl;
 using System.Windows.Controls;
 
-namespace VIEWBIN
+namespace VideoShow.controls
 {
     /// <summary>
     /// 对比网格中的摄像头画面：reg() 开启 byCamera 的实时预览
