@@ -566,7 +566,7 @@ namespace VideoShow
                 if (path.Source != null && path.Source.OriginalString.Contains("lan"))
                 {
                     {
-                        bool a = Application.Current.Resources.MergedDictionaries.Remove(path);
+                        Application.Current.Resources.MergedDictionaries.Remove(path);
 
                         path.Source = new Uri(packUrl, UriKind.RelativeOrAbsolute);
                         Application.Current.Resources.MergedDictionaries.Add(path);

@@ -29,8 +29,8 @@ namespace VideoShow.controls
         {
             var svgbox = sender as SharpVectors.Converters.SvgViewbox;
 
-            string ss = $"pack://application:,,,/VideoShow;component/images/compare/{((svgbox)).Tag.ToString()}.svg";
-            var svgpath = new System.Uri(ss, UriKind.Absolute);
+            string uriString = $"pack://application:,,,/VideoShow;component/images/compare/{svgbox.Tag.ToString()}.svg";
+            var svgpath = new System.Uri(uriString, UriKind.Absolute);
             CompareWidget.SetJiangImage(e.GetPosition(CompareWidget), svgpath);
         }
     }

@@ -36,8 +36,7 @@ namespace VideoShow.controls
             }
             set
             {
-                var flag = startScanner != value;
-                if (flag)
+                if (startScanner != value)
                 {
                     startScanner = value;
                     OnPropertyChanged("StartScanner");
