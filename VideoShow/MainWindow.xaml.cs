@@ -483,12 +483,12 @@ namespace VideoShow
             try
             {
 
-                System.Diagnostics.Process[] chromeInstances = System.Diagnostics.Process.GetProcessesByName("VideoShow2");
-                if (chromeInstances.Length > 0)
+                System.Diagnostics.Process[] recorders = System.Diagnostics.Process.GetProcessesByName("VideoShow2");
+                if (recorders.Length > 0)
                 {
-                    foreach (var chrom in chromeInstances)
+                    foreach (var recorder in recorders)
                     {
-                        chrom.Kill();
+                        recorder.Kill();
                     }
                 }
 
@@ -715,9 +715,9 @@ namespace VideoShow
             DeviceServiceManager.UsbDeviceUpdated.DeviceUpdated += UsbDeviceUpdated_DeviceUpdated;
 
             this.reloadCameras();
-            var joiString = HttpHelper.GetIniValue("rotate");
+            var rotateString = HttpHelper.GetIniValue("rotate");
             double ros = 0.0;
-            if (double.TryParse(joiString, out ros))
+            if (double.TryParse(rotateString, out ros))
             {
                 Rotate(ros);
             }
@@ -1198,7 +1198,7 @@ namespace VideoShow
                     ImageCorrection imageCorrection = new ImageCorrection();
 
                     var mulisPicture = imageCorrection.Job(currentSnap, cutMode, tempPathinit);
-                    foreach (var gg in mulisPicture)
+                    foreach (var picture in mulisPicture)
                     {
 
                         var tempPath = System.IO.Path.GetTempPath() + "vs_" + GetTimeStamp() + ".jpg";
@@ -1211,13 +1211,13 @@ namespace VideoShow
                             bool sharpen = false;
 
                             // 调用 AdjustAndSharpenImageRGB24 方法
-                            BitmapSource bitsource = AdjustAndSharpenImageRGB24(mulisPicture[gg.Key], contrast, saturation, brightness, sharpen);
+                            BitmapSource bitsource = AdjustAndSharpenImageRGB24(mulisPicture[picture.Key], contrast, saturation, brightness, sharpen);
 
                             ImageHelper.SaveBitmapSourceAsJpg(bitsource, System.Drawing.RotateFlipType.RotateNoneFlipNone, tempPath);
                         }
                         else
                         {
-                            ImageHelper.SaveBitmapSourceAsJpg(gg.Value, System.Drawing.RotateFlipType.RotateNoneFlipNone, tempPath);
+                            ImageHelper.SaveBitmapSourceAsJpg(picture.Value, System.Drawing.RotateFlipType.RotateNoneFlipNone, tempPath);
                         }
 
                         this.Dispatcher.BeginInvoke(new Action(() =>
