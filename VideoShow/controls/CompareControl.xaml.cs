@@ -126,10 +126,10 @@ namespace VideoShow.controls
 
         private void Btn_add_Click(object sender, RoutedEventArgs e)
         {
-            ShellContainer dldFolder = KnownFolders.Computer as ShellContainer;
+            ShellContainer computerFolder = KnownFolders.Computer as ShellContainer;
             CommonOpenFileDialog dialog = new CommonOpenFileDialog();
 
-            dialog.InitialDirectoryShellContainer = dldFolder;
+            dialog.InitialDirectoryShellContainer = computerFolder;
             dialog.EnsureReadOnly = true;
             dialog.IsFolderPicker = false; 
             
@@ -212,7 +212,7 @@ namespace VideoShow.controls
             listbox.ItemsSource = collection;
         }
 
-        #region 对接legacy
+        #region 摄像头对比列表
         public void AddCamSource(string CameraName)
         {  
             if (CameraName == "无线展台")
@@ -257,8 +257,8 @@ namespace VideoShow.controls
 
         private void btnAlbum(object sender, RoutedEventArgs e) 
         {
-            List<CamHelper.CameraInfo> CameraName = ((VideoShow.MainWindow)System.Windows.Application.Current.MainWindow).GetCameras();
-            foreach (CamHelper.CameraInfo cameraInfo in CameraName)
+            List<CamHelper.CameraInfo> cameras = ((VideoShow.MainWindow)System.Windows.Application.Current.MainWindow).GetCameras();
+            foreach (CamHelper.CameraInfo cameraInfo in cameras)
             {
                 bool exists = compareControl.CamCollection.Any(item => item.CamName == cameraInfo.Name);
 

@@ -27,7 +27,7 @@ namespace VideoShow.controls
         }
 
         /// <summary>
-        /// 对接 legacy
+        /// 显示名为 id 的摄像头的实时画面
         /// </summary>
         /// <param name="id"></param>
         public void SetSource(string id)
@@ -45,8 +45,8 @@ namespace VideoShow.controls
             }
 
             { 
-                List<CamHelper.CameraInfo> mParagraphList = ((VideoShow.MainWindow)System.Windows.Application.Current.MainWindow).GetCameras();
-                CameraInfo mCamData = mParagraphList.Find(p => p.Name == ID); 
+                List<CamHelper.CameraInfo> cameras = ((VideoShow.MainWindow)System.Windows.Application.Current.MainWindow).GetCameras();
+                CameraInfo mCamData = cameras.Find(p => p.Name == ID); 
                 viewChild.byCamera = mCamData;
                 viewChild.DataContext = mCamData;
                 viewChild.reg();
