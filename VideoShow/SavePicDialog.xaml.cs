@@ -39,7 +39,7 @@ namespace VideoShow
             }
 
             string pic_path = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
-            this.menu.Text = pic_path;
+            this.txt_savePath.Text = pic_path;
 
         }
 
@@ -72,9 +72,9 @@ namespace VideoShow
             }
             else
             {
-                ShellContainer personalFolder = (ShellContainer)KnownFolders.Computer;
+                ShellContainer computerFolder = (ShellContainer)KnownFolders.Computer;
                 CommonOpenFileDialog commonOpenFileDialog = new CommonOpenFileDialog();
-                commonOpenFileDialog.InitialDirectoryShellContainer = personalFolder;
+                commonOpenFileDialog.InitialDirectoryShellContainer = computerFolder;
                 commonOpenFileDialog.EnsureReadOnly = true; //是否只读
                 commonOpenFileDialog.IsFolderPicker = true; //选择文件夹
 
@@ -112,10 +112,10 @@ namespace VideoShow
 
         }
 
-        private async Task<string> SendMessageTobb(string Exepath)
+        private async Task<string> SendMessageTobb(string imagePath)
         {
             // 读取原始文件的尺寸
-            using (var originalBitmap = new Bitmap(Exepath))
+            using (var originalBitmap = new Bitmap(imagePath))
             {
                 // 获取桌面的尺寸
                 int desktopWidth = 1920; // 替换为桌面的实际宽度
@@ -155,7 +155,7 @@ namespace VideoShow
 
                     Console.WriteLine($"Decoded image data size: {pixelData.Length} bytes{bmpData.Width}*{bmpData.Height}");
 
-                    Console.WriteLine($"{Exepath}:-Original file byte size: {pixelData.Length} bytes");
+                    Console.WriteLine($"{imagePath}:-Original file byte size: {pixelData.Length} bytes");
                     try
                     {
                         // 等待独占锁定
@@ -241,14 +241,14 @@ namespace VideoShow
             }
         }
 
-        private void changeMenu_MouseDown(object sender, RoutedEventArgs e)
+        private void changeSavePath_MouseDown(object sender, RoutedEventArgs e)
         {
             using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
                 System.Windows.Forms.DialogResult result = dialog.ShowDialog();
                 if (result == System.Windows.Forms.DialogResult.OK && !string.IsNullOrWhiteSpace(dialog.SelectedPath))
                 {
-                    this.menu.Text = dialog.SelectedPath;
+                    this.txt_savePath.Text = dialog.SelectedPath;
                 }
             }
         }
@@ -280,7 +280,7 @@ namespace VideoShow
         {
             List<CompareItem> data = list.Where(p => p.IsSelected).ToList();
 
-            var path = this.menu.Text;
+            var path = this.txt_savePath.Text;
 
             ImageFormat imageFormat = GetImageFormat(picSaveStr);
 
