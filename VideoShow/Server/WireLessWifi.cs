@@ -29,9 +29,9 @@ namespace VideoShow.Server
             if (cmdSend(netshStartHost).Contains("无法启动承载网络"))
             {
                 Console.WriteLine("无法启动承载网络，正在禁用wlan");
-                string netshDiableN = " netsh interface set interface WLAN admin=enable";
+                string netshEnable = " netsh interface set interface WLAN admin=enable";
 
-                cmdSend(netshDiableN);
+                cmdSend(netshEnable);
                 Console.WriteLine("无法启动承载网络，正在禁用wlan");
                 string netshDiable = " netsh interface set interface WLAN admin=disable";
 
@@ -254,18 +254,18 @@ return ipList;
             }
             else if (msg == 5)
             {
-                string netShgetDevice = "netsh interface set interface \"WLAN\" admin=disable";
-                return cmdSend(netShgetDevice);
+                string cmdDisableWlan = "netsh interface set interface \"WLAN\" admin=disable";
+                return cmdSend(cmdDisableWlan);
             }
             else if (msg == 6)
             {
-                string netShgetDevice = "netsh interface set interface \"WLAN\" admin=enable";
-                return cmdSend(netShgetDevice);
+                string cmdEnableWlan = "netsh interface set interface \"WLAN\" admin=enable";
+                return cmdSend(cmdEnableWlan);
             }
             else if (msg == 7)
             {
-                string netShgetDevice = "netsh interface show interface";
-                return cmdSend(netShgetDevice);
+                string cmdShowInterface = "netsh interface show interface";
+                return cmdSend(cmdShowInterface);
             }
             return null;
 

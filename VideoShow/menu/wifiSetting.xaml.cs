@@ -30,44 +30,44 @@ namespace VideoShow.menu
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-          string host= "netsh WLAN set hostednetwork mode=allow ssid=VideoAP-0001 key=YOUR_WIFI_KEY";
-            cmdSend(host);
+          string command= "netsh WLAN set hostednetwork mode=allow ssid=VideoAP-0001 key=YOUR_WIFI_KEY";
+            cmdSend(command);
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            string host = "netsh wlan start hostednetwork";
-            cmdSend(host);
+            string command = "netsh wlan start hostednetwork";
+            cmdSend(command);
         }
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
         {
-            string host = "netsh wlan show hostednetwork";
-            cmdSend(host);
+            string command = "netsh wlan show hostednetwork";
+            cmdSend(command);
         }
 
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
-            string host = "arp -a";
-            cmdSend(host);
+            string command = "arp -a";
+            cmdSend(command);
         }
 
         private void Button_Click_4(object sender, RoutedEventArgs e)
         {
-            string host = "netsh wlan stop hostednetwork";
-            cmdSend(host);
+            string command = "netsh wlan stop hostednetwork";
+            cmdSend(command);
         }
 
         private void Button_Click_5(object sender, RoutedEventArgs e)
         {
-            string host = " netsh interface set interface WLAN admin=disable";
-            cmdSend(host);
+            string command = " netsh interface set interface WLAN admin=disable";
+            cmdSend(command);
         }
 
         private void Button_Click_6(object sender, RoutedEventArgs e)
         {
-            string host = " netsh interface set interface WLAN admin=enable";
-            cmdSend(host);
+            string command = " netsh interface set interface WLAN admin=enable";
+            cmdSend(command);
         }
 
         private void Button_Click_7(object sender, RoutedEventArgs e)
