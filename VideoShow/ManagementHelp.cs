@@ -95,9 +95,9 @@ namespace VideoShow
             SelectQuery query = new SelectQuery("SELECT * FROM Win32_PnPEntity WHERE Caption LIKE '%Camera%' OR Caption LIKE '%Webcam%'");//Web camera
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
             {
-                foreach (ManagementObject disk in searcher.Get())
+                foreach (ManagementObject camera in searcher.Get())
                 {
-                    var device = (string)disk["PNPDeviceID"];
+                    var device = (string)camera["PNPDeviceID"];
                     System.Console.WriteLine("Parent Device ID: " + device);
                     string parentDeviceId;
                     if (TryGetDriverIdParent(device, out parentDeviceId))

@@ -82,8 +82,8 @@ namespace VideoShow.menu
 
             if (item.Tag != null)
             {
-                var flag = int.Parse(item.Tag.ToString());
-                ((MainWindow)Application.Current.MainWindow).SetAIEqualizeHist(flag);
+                var mode = int.Parse(item.Tag.ToString());
+                ((MainWindow)Application.Current.MainWindow).SetAIEqualizeHist(mode);
             }
 
         }
