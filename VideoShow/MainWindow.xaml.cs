@@ -281,7 +281,7 @@ namespace VideoShow
             Console.WriteLine(" 透明框" + RectangleTransform.X + "---" + RectangleTransform.Y);
         }
 
-        private void ManRect_MouseDown2(object sender, TouchEventArgs e)
+        private void ManRect_TouchDown(object sender, TouchEventArgs e)
         {
 
             if (size <= 1) return;
@@ -297,7 +297,7 @@ namespace VideoShow
 
         }
 
-        private void ManRect_MouseMove2(object sender, TouchEventArgs e)
+        private void ManRect_TouchMove(object sender, TouchEventArgs e)
         {
             if (size <= 1) return;
             if (_isDragging)
@@ -335,7 +335,7 @@ namespace VideoShow
             }
         }
 
-        private void ManRect_MouseUp2(object sender, TouchEventArgs e)
+        private void ManRect_TouchUp(object sender, TouchEventArgs e)
         {
             _isDragging = false;
 
