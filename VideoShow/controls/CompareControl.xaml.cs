@@ -229,7 +229,7 @@ namespace VideoShow.controls
             CamCompareItem item = ck.Tag as CamCompareItem;
 
             MainWindow.Instance.AddCompareItem(item.CamName);
-            updateOutButtonSataus2();
+            updateCamOutButtonSataus();
         }
 
         private void CamCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e)
@@ -238,10 +238,10 @@ namespace VideoShow.controls
             CamCompareItem item = ck.Tag as CamCompareItem; 
 
             MainWindow.Instance.RemoveCompareItem(item.CamName);
-            updateOutButtonSataus2();
+            updateCamOutButtonSataus();
         }
 
-        private void updateOutButtonSataus2()
+        private void updateCamOutButtonSataus()
         {
             Visibility visiblity = Visibility.Collapsed;
             foreach (CamCompareItem item in CamCollection)
