@@ -10,11 +10,11 @@ using System.Windows.Media;
 namespace VideoShow.controls
 {
     /// <summary>
-    /// Interaction logic for CompareItemControl.xaml
+    /// Interaction logic for CompareItemCamControl.xaml
     /// </summary>
     public partial class CompareItemCamControl : UserControl
     {
-        private VIEWBIN.CamGridItem viewChild;
+        private CamGridItem viewChild;
         public string ID { get; private set; }
 
         public CompareItemCamControl()
@@ -27,7 +27,7 @@ namespace VideoShow.controls
         }
 
         /// <summary>
-        /// 对接 legacy
+        /// 显示名为 id 的摄像头的实时画面
         /// </summary>
         /// <param name="id"></param>
         public void SetSource(string id)
@@ -38,15 +38,15 @@ namespace VideoShow.controls
 
         private void regView()
         {
-            viewChild = new VIEWBIN.CamGridItem();
+            viewChild = new CamGridItem();
             if (string.IsNullOrEmpty(ID))
             {
                 MessageBox.Show($"Cam id为空");
             }
 
             { 
-                List<CamHelper.CameraInfo> mParagraphList = ((VideoShow.MainWindow)System.Windows.Application.Current.MainWindow).GetCameras();
-                CameraInfo mCamData = mParagraphList.Find(p => p.Name == ID); 
+                List<CamHelper.CameraInfo> cameras = ((VideoShow.MainWindow)System.Windows.Application.Current.MainWindow).GetCameras();
+                CameraInfo mCamData = cameras.Find(p => p.Name == ID); 
                 viewChild.byCamera = mCamData;
                 viewChild.DataContext = mCamData;
                 viewChild.reg();
