@@ -113,29 +113,32 @@ namespace PritaZa.Media.Imaging
 					formatName = JpgName;
 				}
 
-				for (var index = 0; index < CachedImageFormatProviderList.Count; index++)
+				lock (CachedImageFormatProviderList)
 				{
-					var cachedProvider = CachedImageFormatProviderList[index];
-					ImageFormat target;
-					if (!cachedProvider.ImageFormat.TryGetTarget(out target))
+					for (var index = 0; index < CachedImageFormatProviderList.Count; index++)
 					{
-						CachedImageFormatProviderList.RemoveAt(index);
-						index--;
+						var cachedProvider = CachedImageFormatProviderList[index];
+						ImageFormat target;
+						if (!cachedProvider.ImageFormat.TryGetTarget(out target))
+						{
+							CachedImageFormatProviderList.RemoveAt(index);
+							index--;
+						}
+						else if (target.Dispatcher == currentDispatcher && target.Name == formatName)
+						{
+							return target;
+						}
 					}
-					else if (target.Dispatcher == currentDispatcher && target.Name == formatName)
-					{
-						return target;
-					}
+
+					var formatProvider = new ImageFormatProvider(formatName);
+					CachedImageFormatProviderList.Add(formatProvider);
+
+					ImageFormat temp;
+
+					formatProvider.ImageFormat.TryGetTarget(out temp);
+
+					return temp;
 				}
-
-				var formatProvider = new ImageFormatProvider(formatName);
-				CachedImageFormatProviderList.Add(formatProvider);
-
-				ImageFormat temp;
-
-				formatProvider.ImageFormat.TryGetTarget(out temp);
-
-				return temp;
 			}
 
 			public static Dictionary<string, Func<ImageFormat>> ImageFormatCreatorList
