@@ -130,12 +130,10 @@ namespace PritaZa.Media.Imaging
 						}
 					}
 
-					var formatProvider = new ImageFormatProvider(formatName);
-					CachedImageFormatProviderList.Add(formatProvider);
-
 					ImageFormat temp;
 
-					formatProvider.ImageFormat.TryGetTarget(out temp);
+					var formatProvider = new ImageFormatProvider(formatName, out temp);
+					CachedImageFormatProviderList.Add(formatProvider);
 
 					return temp;
 				}
@@ -168,14 +166,15 @@ namespace PritaZa.Media.Imaging
 				}
 			}
 
-			private ImageFormatProvider(string name)
+			private ImageFormatProvider(string name, out ImageFormat imageFormat)
 			{
 				if (name == JpegName)
 				{
 					name = JpgName;
 				}
 
-				imageFormatReference = new WeakReference<ImageFormat>(ImageFormatCreatorList[name]());
+				imageFormat = ImageFormatCreatorList[name]();
+				imageFormatReference = new WeakReference<ImageFormat>(imageFormat);
 				this.name = name;
 			}
 
