@@ -113,7 +113,7 @@ namespace CameraUILib
 			{
 				if (PrePenModeFiveFinger != PenMode.ERASER)
 				{
-					SetPenMode(PenMode.PEN);
+					SetPenMode(PrePenModeFiveFinger);
 					PrePenModeFiveFinger = PenMode.None;
 				}
 			}
