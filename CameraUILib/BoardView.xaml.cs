@@ -27,6 +27,7 @@ namespace CameraUILib
         public static string videoUrl = "http://192.168.15.1:8080/?action=stream";
         public bool isLock = false;
         public bool isJingXiang = false;//是否镜像
+        private int wifiStopCount = 0;//无线展台画面关闭次数，断线重连前据此判断等待期间是否又被关闭
 
         public BoardView()
         {
@@ -152,13 +153,18 @@ namespace CameraUILib
             Console.WriteLine("无线展台画面回调错误" +e.Message);
             stopMjpegDecoder();
             Console.WriteLine("连接发生错误，回收后，尝试重连");
+            int stopCount = wifiStopCount;
             await Task.Delay(5000);
-            ReStartCamWifi();
+            if (stopCount == wifiStopCount)
+            {
+                ReStartCamWifi();
+            }
         }
 
         //停止无线展台解析视频
         public void stopMjpegDecoder()
         {
+            wifiStopCount++;
             if (mjpegDecoder != null)
             {
                 mjpegDecoder.StopStream();

@@ -24,6 +24,7 @@ namespace CameraUILib
         public bool isLock=false;//是否是锁定线程状态,默认关闭
 
         public bool isJingXiang = false;//是否是镜像状态,默认关闭
+        private int wifiStopCount = 0;//无线展台画面关闭次数，断线重连前据此判断等待期间是否又被关闭
 
         public BitmapImage bitmapImage = null;
         /// <summary>
@@ -168,12 +169,17 @@ namespace CameraUILib
             Console.WriteLine("无线展台画面回调错误"+e.Message);
             stopMjpegDecoder();
             Console.WriteLine("连接发生错误，回收后，尝试重连");
+            int stopCount = wifiStopCount;
             await Task.Delay(5000);
-            ReStartCamWifi();
+            if (stopCount == wifiStopCount)
+            {
+                ReStartCamWifi();
+            }
         }
 
         public void stopMjpegDecoder()
         {
+            wifiStopCount++;
             if (mjpegDecoder == null)
             {
                 return;
