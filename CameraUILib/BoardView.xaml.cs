@@ -198,6 +198,7 @@ namespace CameraUILib
                 if (CameraHelper.TryGetFitestResolution(cameraInfo, res, out resolution))
                 {
                     cameraInfo.CurrentResolution = resolution;
+                    camera.Camera.FirstVideoFrameCame -= Camera_FirstVideoFrameCame;
                     camera.Camera.FirstVideoFrameCame += Camera_FirstVideoFrameCame;
                     var devicePath = cameraInfo.DevicePath;
                     this.camera.StartPreview(devicePath, resolution.Width, resolution.Height, 20, false);

@@ -221,6 +221,7 @@ namespace CameraUILib
                 if (CameraHelper.TryGetFitestResolution(cameraInfo, res, out resolution))
                 {
                     cameraInfo.CurrentResolution = resolution;
+                    camera.Camera.FirstVideoFrameCame-=Camera_FirstVideoFrameCame;
                     camera.Camera.FirstVideoFrameCame+=Camera_FirstVideoFrameCame;
                     camera.StartPreview(cameraInfo.DevicePath, (int)resolution.Width, (int)resolution.Height, 20);
                 }                
