@@ -1,8 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using VideoShow2.Events;
 using VideoShow2.Services.LuPing;
@@ -48,6 +51,20 @@ namespace VideoShow.Tests
             Assert.Equal(3, Luping.taskrecordnum);   // ContinueRecord
             GlobalEvents.RaiseGlobalEvent_Record(this, 3);
             Assert.Equal(4, Luping.taskrecordnum);   // FinishRecord
+        }
+
+        [Fact]
+        public void StartDuringWorkersFirstDelay_IsNotOverwrittenWithIdle()
+        {
+            var luping = LoadedLuping();
+            Luping.taskrecordnum = 0;   // as Inits leaves it
+            var dowork = typeof(Luping).GetMethod("Dowork", BindingFlags.Instance | BindingFlags.NonPublic).CreateDelegate<Action>(luping);
+            var worker = Task.Run(dowork);
+            Thread.Sleep(10);
+            Luping.taskrecordnum = 1;   // StartRecord
+            // The native recorder (a Windows DLL) does not load here, so a worker that takes up the start ends at its first native call.
+            var ended = Assert.Throws<AggregateException>(() => worker.Wait(TimeSpan.FromSeconds(5)));
+            Assert.IsType<DllNotFoundException>(ended.InnerException);
         }
 
         [Theory]

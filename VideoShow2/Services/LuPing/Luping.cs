@@ -396,7 +396,7 @@ namespace VideoShow2.Services.LuPing
 
                     case 0:
                         Task.Delay(worktime).Wait();
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 0);
                         break;
                     case 1:
                         SetRecordAttr(0, false, ZhenLv, true, isVoice, isMai, 0);
