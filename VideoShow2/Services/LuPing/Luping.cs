@@ -401,22 +401,22 @@ namespace VideoShow2.Services.LuPing
                     case 1:
                         SetRecordAttr(0, false, ZhenLv, true, isVoice, isMai, 0);
                         StartRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 1);
                         Task.Delay(worktime).Wait();
                         break;
                     case 2:
                         PauseRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 2);
                         Task.Delay(worktime).Wait();
                         break;
                     case 3:
                         ContinueRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 3);
                         Task.Delay(worktime).Wait();
                         break;
                     case 4:
                         FinishRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 4);
                         Task.Delay(worktime).Wait();
                         break;
                     case 5:
