@@ -32,7 +32,7 @@ namespace VideoShow2
         private static void ServerThread(object data)
         {
 
-            for (int i=0;i<1000;i++) {
+            while (true) {
                 try
                 {
                     using (var pipeServer = new NamedPipeServerStream("MyPipe"))
