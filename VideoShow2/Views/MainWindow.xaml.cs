@@ -97,6 +97,7 @@ namespace VideoShow2.Views
             catch (Exception error)
             {
                 Services.Logger.LogHelper.Error("启动出错了" + error, null);
+                throw;
             }
         }
         /// <summary>
