@@ -337,12 +337,14 @@ namespace VideoShow2.Services.LuPing
 
         public void StartRecord()
         {
-            SetRecord();
-            taskrecordnum = 1;
+            if (SetRecord())
+            {
+                taskrecordnum = 1;
+            }
         }
 
 
-        public void SetRecord()
+        public bool SetRecord()
         {
             try
             {
@@ -376,11 +378,13 @@ namespace VideoShow2.Services.LuPing
 
                 SetRecordXYWH(0, 0, 0, width, height);
                 SetRecordFixSize(0, width, height);
+                return true;
             }
             catch (Exception ex)
             {
                 LogHelper.logError.Error("设置录屏参数", ex);
                 Console.WriteLine("设置录屏参数" + ex);
+                return false;
             }
 
 
