@@ -369,10 +369,12 @@ namespace VideoShow2.Services.LuPing
                 Models.StaticShareDatas.CurrenSavePath = SavePath;
                 IntPtr VideoPath = Marshal.StringToHGlobalAnsi(SavePath);
                 SetRecordFileName(0, VideoPath);
+                Marshal.FreeHGlobal(VideoPath);
 
                 string Mix = "[in0][in1]amix = inputs = 2:duration = first:dropout_transition = 2:weights=\"1 1\"[out]";
                 IntPtr MixS = Marshal.StringToHGlobalAnsi(Mix);
                 SetMixFilter(0, MixS);
+                Marshal.FreeHGlobal(MixS);
 
                 SetMicPattern(0, 0, 0);
 
