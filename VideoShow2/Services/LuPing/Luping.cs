@@ -337,12 +337,14 @@ namespace VideoShow2.Services.LuPing
 
         public void StartRecord()
         {
-            SetRecord();
-            taskrecordnum = 1;
+            if (SetRecord())
+            {
+                taskrecordnum = 1;
+            }
         }
 
 
-        public void SetRecord()
+        public bool SetRecord()
         {
             try
             {
@@ -367,20 +369,24 @@ namespace VideoShow2.Services.LuPing
                 Models.StaticShareDatas.CurrenSavePath = SavePath;
                 IntPtr VideoPath = Marshal.StringToHGlobalAnsi(SavePath);
                 SetRecordFileName(0, VideoPath);
+                Marshal.FreeHGlobal(VideoPath);
 
                 string Mix = "[in0][in1]amix = inputs = 2:duration = first:dropout_transition = 2:weights=\"1 1\"[out]";
                 IntPtr MixS = Marshal.StringToHGlobalAnsi(Mix);
                 SetMixFilter(0, MixS);
+                Marshal.FreeHGlobal(MixS);
 
                 SetMicPattern(0, 0, 0);
 
                 SetRecordXYWH(0, 0, 0, width, height);
                 SetRecordFixSize(0, width, height);
+                return true;
             }
             catch (Exception ex)
             {
                 LogHelper.logError.Error("设置录屏参数", ex);
                 Console.WriteLine("设置录屏参数" + ex);
+                return false;
             }
 
 
@@ -396,27 +402,27 @@ namespace VideoShow2.Services.LuPing
 
                     case 0:
                         Task.Delay(worktime).Wait();
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 0);
                         break;
                     case 1:
                         SetRecordAttr(0, false, ZhenLv, true, isVoice, isMai, 0);
                         StartRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 1);
                         Task.Delay(worktime).Wait();
                         break;
                     case 2:
                         PauseRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 2);
                         Task.Delay(worktime).Wait();
                         break;
                     case 3:
                         ContinueRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 3);
                         Task.Delay(worktime).Wait();
                         break;
                     case 4:
                         FinishRecord(0);
-                        taskrecordnum = 5;
+                        Interlocked.CompareExchange(ref taskrecordnum, 5, 4);
                         Task.Delay(worktime).Wait();
                         break;
                     case 5:
