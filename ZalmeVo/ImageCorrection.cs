@@ -94,8 +94,8 @@ namespace ZalmeVo
                             int height = (int)_size.Height;
 
 
-                            // 使用Rect和SubMat从MAT中part出一块和ROI等大的图像
-                            OpenCvSharp.Rect rectangle = new OpenCvSharp.Rect(x, y, width, height);
+                            // 使用Rect和SubMat从MAT中part出一块和ROI等大的图像（超出图片的部分不取）
+                            OpenCvSharp.Rect rectangle = new OpenCvSharp.Rect(x, y, width, height) & new OpenCvSharp.Rect(0, 0, _dst.Cols, _dst.Rows);
                             Mat _part = _dst.SubMat(rectangle);
                             if (_part.Rows > _part.Cols)
                             {
@@ -179,8 +179,8 @@ namespace ZalmeVo
                         int height = (int)_size.Height;
 
 
-                        // 使用Rect和SubMat从MAT中part出一块和ROI等大的图像
-                        OpenCvSharp.Rect rectangle = new OpenCvSharp.Rect(x, y, width, height);
+                        // 使用Rect和SubMat从MAT中part出一块和ROI等大的图像（超出图片的部分不取）
+                        OpenCvSharp.Rect rectangle = new OpenCvSharp.Rect(x, y, width, height) & new OpenCvSharp.Rect(0, 0, _dst.Cols, _dst.Rows);
                         Mat _part = _dst.SubMat(rectangle);
                         Cv2.ImShow("result1" + i.ToString(), _part);
                     }
