@@ -55,8 +55,10 @@ namespace ZalmeVo
                 Point[][] contours;
                 HierarchyIndex[] hierarchy;
                 Cv2.FindContours(cannyoutput, out contours, out hierarchy, RetrievalModes.External, ContourApproximationModes.ApproxSimple, new Point(0, 0));
+                gray.Dispose(); cannyoutput.Dispose(); dilateKernel.Dispose();
                 if (contours.Length == 0)
                 {
+                    sourceImage.Dispose();
                     return null;
                 }
                 if (contours.Length != 0)
@@ -104,8 +106,10 @@ namespace ZalmeVo
                             }
                             var bmpSource = BitmapSourceConverter.ToBitmapSource(_part);
                             Out_BitmapSource.Add(i, bmpSource);
+                            _part.Dispose(); _dst.Dispose(); m2.Dispose();
                         }
                     }
+                    sourceImage.Dispose();
                     if (cutmode==1&Out_BitmapSource!=null)
                     {
                         Dictionary<int, BitmapSource> Out_LargestBitmapSource = new Dictionary<int, BitmapSource>();
@@ -148,8 +152,10 @@ namespace ZalmeVo
             Point[][] contours;
             HierarchyIndex[] hierarchy;
             Cv2.FindContours(cannyoutput, out contours, out hierarchy, RetrievalModes.External, ContourApproximationModes.ApproxSimple, new Point(0, 0));
+            gray.Dispose(); cannyoutput.Dispose(); dilateKernel.Dispose();
             if (contours.Length == 0)
             {
+                sourceImage.Dispose();
                 return;
             }
             if (contours.Length != 0)
@@ -183,6 +189,7 @@ namespace ZalmeVo
                         OpenCvSharp.Rect rectangle = new OpenCvSharp.Rect(x, y, width, height) & new OpenCvSharp.Rect(0, 0, _dst.Cols, _dst.Rows);
                         Mat _part = _dst.SubMat(rectangle);
                         Cv2.ImShow("result1" + i.ToString(), _part);
+                        _part.Dispose(); _dst.Dispose(); m2.Dispose();
                     }
                     if (area > maxArea)
                     {
@@ -192,6 +199,7 @@ namespace ZalmeVo
                     }
                 }
             } 
+            sourceImage.Dispose();
         }
 
         private void DrawLine(Point2f[] srcPt, Point2f[] dstPt)
