@@ -23,10 +23,11 @@ namespace ZalmeVo
             }
             else
             {
-                gray = src.Clone();
+                src.CopyTo(gray);
             }
             Cv2.EqualizeHist(gray, dst);
             BitmapSource result = BitmapSourceConverter.ToBitmapSource(dst);
+            src.Dispose(); gray.Dispose(); dst.Dispose();
             return result;
         }
 
@@ -44,11 +45,12 @@ namespace ZalmeVo
             }
             else
             {
-                gray = src.Clone();
+                src.CopyTo(gray);
             }
             CLAHE clahe = Cv2.CreateCLAHE(2, new OpenCvSharp.Size(beta, beta));
             clahe.Apply(gray, dst);
             BitmapSource result = BitmapSourceConverter.ToBitmapSource(dst);
+            src.Dispose(); gray.Dispose(); dst.Dispose(); clahe.Dispose();
             return result;
         }
 
@@ -70,6 +72,8 @@ namespace ZalmeVo
             Mat mergedst = new Mat();
             Cv2.Merge(new[] { mat1, mat2, mat3 }, mergedst);
             BitmapSource result = BitmapSourceConverter.ToBitmapSource(mergedst);
+            foreach (Mat m in mat) { m.Dispose(); }
+            src.Dispose(); mat1.Dispose(); mat2.Dispose(); mat3.Dispose(); mergedst.Dispose();
             return result;
         }
 
@@ -89,6 +93,7 @@ namespace ZalmeVo
             Mat dst = new Mat();
             Cv2.CvtColor(hsv, dst, ColorConversionCodes.HSV2BGR);
             BitmapSource result = BitmapSourceConverter.ToBitmapSource(dst);
+            src.Dispose(); hsv.Dispose(); v.Dispose(); dst.Dispose();
             return result;
         }
 
@@ -114,6 +119,8 @@ namespace ZalmeVo
             Mat dst = new Mat();
             Cv2.CvtColor(mergedst, dst, ColorConversionCodes.YUV2BGR);
             BitmapSource result = BitmapSourceConverter.ToBitmapSource(dst);
+            foreach (Mat m in planes) { m.Dispose(); }
+            src.Dispose(); yuv.Dispose(); y_dst.Dispose(); mergedst.Dispose(); dst.Dispose();
             return result;
         }
     }
