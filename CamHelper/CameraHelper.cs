@@ -251,7 +251,7 @@ namespace CamHelper
             }
             catch (Exception e)
             {
-                Console.WriteLine("[TryGetFitestResolution]Calculate error", e);
+                Console.WriteLine("[TryGetFitestResolution]Calculate error {0}", e);
                 result = false;
             }
 
