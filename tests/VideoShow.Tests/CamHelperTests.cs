@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using CamHelper;
 using MediaDevice.Services.Videos;
@@ -36,6 +38,23 @@ namespace VideoShow.Tests
             Assert.True(CameraHelper.TryGetFitestResolution(info, Res(1920, 1080), out CamResolution r));
             Assert.Equal(Res(1920, 1080), r);
             Assert.False(CameraHelper.TryGetFitestResolution(info, Res(800, 600), out r));
+        }
+
+        [Fact]
+        public void UpdateConfig_AddsAKeyThatAppSettingsLacks()
+        {
+            string key = "camHelperTest" + Guid.NewGuid().ToString("N");
+            try
+            {
+                configHelper.UpdateConfig(key, "http://127.0.0.1:8080/?action=stream");
+                Assert.Equal("http://127.0.0.1:8080/?action=stream", configHelper.SelectConfig(key));
+            }
+            finally
+            {
+                Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                config.AppSettings.Settings.Remove(key);
+                config.Save(ConfigurationSaveMode.Modified);
+            }
         }
 
         [Fact]
