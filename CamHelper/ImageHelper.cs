@@ -34,7 +34,10 @@ namespace CamHelper
             }
             if (extension.Equals(jpgFormat) || extension.Equals(jpegFormat))
             {
-                ImageHelper.SaveBitmapAsJpg(ImageHelper.BitmapFromSource(image), path);
+                using (System.Drawing.Bitmap bitmap = ImageHelper.BitmapFromSource(image))
+                {
+                    ImageHelper.SaveBitmapAsJpg(bitmap, path);
+                }
             }
         }
         /// <summary>
