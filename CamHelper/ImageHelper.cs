@@ -139,7 +139,7 @@ namespace CamHelper
                         transformGroup.Children.Add(Transform.Identity);
                         break;
                 }
-                if (string.IsNullOrEmpty(path))
+                if (string.IsNullOrEmpty(Path.GetExtension(path)))
                 {
                     path = path + ".jpg";
                 }
