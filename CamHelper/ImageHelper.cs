@@ -387,7 +387,7 @@ namespace CamHelper
             string target = thumbName;
             if (!string.IsNullOrEmpty(thumbName))
             {
-                int index = thumbName.IndexOf("_thumb", 0, StringComparison.InvariantCulture);
+                int index = thumbName.LastIndexOf("_thumb", StringComparison.InvariantCulture);
                 if (index > 0)
                 {
                     target = thumbName.Substring(0, index) + Path.GetExtension(thumbName);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using CamHelper;
 using MediaDevice.Services.Videos;
@@ -55,6 +56,13 @@ namespace VideoShow.Tests
                 config.AppSettings.Settings.Remove(key);
                 config.Save(ConfigurationSaveMode.Modified);
             }
+        }
+
+        [Fact]
+        public void TargetPathFromThumb_IsTheSourceEvenWhenItsFolderHoldsTheMarker()
+        {
+            string source = Path.Combine("pics_thumbs", "a.jpg");
+            Assert.Equal(source, ImageHelper.GetTargetPathFromThumb(ImageHelper.GetThumbName(source)));
         }
 
         [Fact]
