@@ -34,7 +34,10 @@ namespace CamHelper
             }
             if (extension.Equals(jpgFormat) || extension.Equals(jpegFormat))
             {
-                ImageHelper.SaveBitmapAsJpg(ImageHelper.BitmapFromSource(image), path);
+                using (System.Drawing.Bitmap bitmap = ImageHelper.BitmapFromSource(image))
+                {
+                    ImageHelper.SaveBitmapAsJpg(bitmap, path);
+                }
             }
         }
         /// <summary>
@@ -136,7 +139,7 @@ namespace CamHelper
                         transformGroup.Children.Add(Transform.Identity);
                         break;
                 }
-                if (string.IsNullOrEmpty(path))
+                if (string.IsNullOrEmpty(Path.GetExtension(path)))
                 {
                     path = path + ".jpg";
                 }
@@ -384,7 +387,7 @@ namespace CamHelper
             string target = thumbName;
             if (!string.IsNullOrEmpty(thumbName))
             {
-                int index = thumbName.IndexOf("_thumb", 0, StringComparison.InvariantCulture);
+                int index = thumbName.LastIndexOf("_thumb", StringComparison.InvariantCulture);
                 if (index > 0)
                 {
                     target = thumbName.Substring(0, index) + Path.GetExtension(thumbName);
