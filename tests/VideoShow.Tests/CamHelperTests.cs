@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using CamHelper;
+using MediaDevice.Services.Audios;
 using MediaDevice.Services.Videos;
+using NAudio.Wave;
 using WPFMediaKit.DirectShow.Controls;
 using Xunit;
 
@@ -42,6 +45,23 @@ namespace VideoShow.Tests
         public void UnknownDevicePath_HasNoResolutions()
         {
             Assert.Empty(new VideoInputService().GetAllAvailableResolution("@device:pnp:missing"));
+        }
+
+        [Fact]
+        public void AudioPeak_CountsNegativeSwings()
+        {
+            var service = new AudioInputService();
+            float peak = -1;
+            service.AudioDataAvailable += (s, e) => peak = e.LastPeak;
+            // 4410个-0.5的16位采样（0xC000，低字节在前）
+            var buffer = new byte[4410 * 2];
+            for (int i = 1; i < buffer.Length; i += 2)
+            {
+                buffer[i] = 0xC0;
+            }
+            typeof(AudioInputService).GetMethod("_waveIn_DataAvailable", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(service, new object[] { null, new WaveInEventArgs(buffer, buffer.Length) });
+            Assert.Equal(50f, peak);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace MediaDevice.Services.Audios
                 _count++;
                 if (_count >= SampleRateToNotification)
                 {
-                    _lastPeak = Math.Max(_maxValue, _minValue) * 100.0f;
+                    _lastPeak = Math.Max(_maxValue, -_minValue) * 100.0f;
                     Reset();
                     AudioDataAvailable?.Invoke(this, new AudioEventArgs { LastPeak = _lastPeak });
                 }
