@@ -1,7 +1,7 @@
 // Stand-in for DirectShowLib's filter graph (FilterGraph/IFilterGraph2, IBaseFilter, DsFindPin, IPin,
-// IEnumMediaTypes, AMMediaType, VideoInfoHeader, BitmapInfoHeader): the stand-in camera's capture pin
-// enumerates its formats as AMMediaTypes whose formatPtr holds a real unmanaged VIDEOINFOHEADER
-// (the BITMAPINFOHEADER size, width, height and bit count filled in).
+// IEnumMediaTypes, AMMediaType, VideoInfoHeader, BitmapInfoHeader, DsUtils.FreeAMMediaType): the stand-in
+// camera's capture pin enumerates its formats as AMMediaTypes whose formatPtr holds a real unmanaged
+// VIDEOINFOHEADER (the BITMAPINFOHEADER size, width, height and bit count filled in).
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -51,6 +51,18 @@ namespace DirectShowLib
     public class AMMediaType
     {
         public IntPtr formatPtr;
+    }
+
+    public static class DsUtils
+    {
+        public static void FreeAMMediaType(AMMediaType mediaType)
+        {
+            if (mediaType != null && mediaType.formatPtr != IntPtr.Zero)
+            {
+                Marshal.FreeCoTaskMem(mediaType.formatPtr);
+                mediaType.formatPtr = IntPtr.Zero;
+            }
+        }
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -140,7 +152,7 @@ namespace DirectShowLib
             return fetched == cMediaTypes ? 0 : 1; // S_OK / S_FALSE
         }
 
-        // 格式块用CoTaskMem分配，由调用方负责释放（VideoInputService未释放）
+        // 格式块用CoTaskMem分配，由调用方用DsUtils.FreeAMMediaType释放
         private static IntPtr ToVideoInfoHeader(VideoFormat format)
         {
             var header = new VideoInfoHeader

@@ -87,6 +87,7 @@ namespace MediaDevice.Services.Videos
                                 infoHeader.BmiHeader.Height > maxWidthHeight)
                                 maxWidthHeight = Math.Max(infoHeader.BmiHeader.Width, infoHeader.BmiHeader.Height);
                         }
+                        DsUtils.FreeAMMediaType(mediaTypeses[0]);
                         mediaTypes.Next(1, mediaTypeses, pointer);
                     }
                     Marshal.ReleaseComObject(mediaTypes);
