@@ -1,7 +1,7 @@
 // Stand-in for DirectShowLib's filter graph (FilterGraph/IFilterGraph2, IBaseFilter, DsFindPin, IPin,
-// IEnumMediaTypes, AMMediaType, VideoInfoHeader, BitmapInfoHeader, DsUtils.FreeAMMediaType): the stand-in
-// camera's capture pin enumerates its formats as AMMediaTypes whose formatPtr holds a real unmanaged
-// VIDEOINFOHEADER (the BITMAPINFOHEADER size, width, height and bit count filled in).
+// IEnumMediaTypes, AMMediaType, FormatType, VideoInfoHeader, BitmapInfoHeader, DsUtils.FreeAMMediaType): the
+// stand-in camera's capture pin enumerates its formats as AMMediaTypes of FormatType.VideoInfo whose formatPtr
+// holds a real unmanaged VIDEOINFOHEADER (the BITMAPINFOHEADER size, width, height and bit count filled in).
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -50,7 +50,13 @@ namespace DirectShowLib
 
     public class AMMediaType
     {
+        public Guid formatType;
         public IntPtr formatPtr;
+    }
+
+    public static class FormatType
+    {
+        public static readonly Guid VideoInfo = new Guid("05589f80-c356-11ce-bf01-00aa0055595a");
     }
 
     public static class DsUtils
@@ -139,7 +145,7 @@ namespace DirectShowLib
             int fetched = 0;
             for (; fetched < cMediaTypes && _next < _formats.Length; fetched++, _next++)
             {
-                ppMediaTypes[fetched] = new AMMediaType { formatPtr = ToVideoInfoHeader(_formats[_next]) };
+                ppMediaTypes[fetched] = new AMMediaType { formatType = FormatType.VideoInfo, formatPtr = ToVideoInfoHeader(_formats[_next]) };
             }
             for (int i = fetched; i < cMediaTypes; i++)
             {

@@ -68,7 +68,11 @@ namespace MediaDevice.Services.Videos
                     int maxBitCount = 0;
                     while (mediaTypeses.Any() && mediaTypeses[0] != null)
                     {
-                        Marshal.PtrToStructure(mediaTypeses[0].formatPtr, infoHeader);
+                        infoHeader = new VideoInfoHeader();
+                        if (mediaTypeses[0].formatType == FormatType.VideoInfo)
+                        {
+                            Marshal.PtrToStructure(mediaTypeses[0].formatPtr, infoHeader);
+                        }
                         if (infoHeader.BmiHeader.Size != 0 && infoHeader.BmiHeader.BitCount != 0)
                         {
                             if (infoHeader.BmiHeader.BitCount > maxBitCount)
