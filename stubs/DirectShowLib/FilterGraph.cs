@@ -1,7 +1,7 @@
 // Stand-in for DirectShowLib's filter graph (FilterGraph/IFilterGraph2, IBaseFilter, DsFindPin, IPin,
-// IEnumMediaTypes, AMMediaType, VideoInfoHeader, BitmapInfoHeader): the stand-in camera's capture pin
-// enumerates its formats as AMMediaTypes whose formatPtr holds a real unmanaged VIDEOINFOHEADER
-// (the BITMAPINFOHEADER size, width, height and bit count filled in).
+// IEnumMediaTypes, AMMediaType, FormatType, VideoInfoHeader, BitmapInfoHeader, DsUtils.FreeAMMediaType): the
+// stand-in camera's capture pin enumerates its formats as AMMediaTypes of FormatType.VideoInfo whose formatPtr
+// holds a real unmanaged VIDEOINFOHEADER (the BITMAPINFOHEADER size, width, height and bit count filled in).
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -50,7 +50,25 @@ namespace DirectShowLib
 
     public class AMMediaType
     {
+        public Guid formatType;
         public IntPtr formatPtr;
+    }
+
+    public static class FormatType
+    {
+        public static readonly Guid VideoInfo = new Guid("05589f80-c356-11ce-bf01-00aa0055595a");
+    }
+
+    public static class DsUtils
+    {
+        public static void FreeAMMediaType(AMMediaType mediaType)
+        {
+            if (mediaType != null && mediaType.formatPtr != IntPtr.Zero)
+            {
+                Marshal.FreeCoTaskMem(mediaType.formatPtr);
+                mediaType.formatPtr = IntPtr.Zero;
+            }
+        }
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -127,7 +145,7 @@ namespace DirectShowLib
             int fetched = 0;
             for (; fetched < cMediaTypes && _next < _formats.Length; fetched++, _next++)
             {
-                ppMediaTypes[fetched] = new AMMediaType { formatPtr = ToVideoInfoHeader(_formats[_next]) };
+                ppMediaTypes[fetched] = new AMMediaType { formatType = FormatType.VideoInfo, formatPtr = ToVideoInfoHeader(_formats[_next]) };
             }
             for (int i = fetched; i < cMediaTypes; i++)
             {
@@ -140,7 +158,7 @@ namespace DirectShowLib
             return fetched == cMediaTypes ? 0 : 1; // S_OK / S_FALSE
         }
 
-        // 格式块用CoTaskMem分配，由调用方负责释放（VideoInputService未释放）
+        // 格式块用CoTaskMem分配，由调用方用DsUtils.FreeAMMediaType释放
         private static IntPtr ToVideoInfoHeader(VideoFormat format)
         {
             var header = new VideoInfoHeader
