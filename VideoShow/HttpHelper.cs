@@ -159,7 +159,9 @@ namespace VideoShow
                     reqStream.Close();
                 }
 
-                request.BeginGetResponse(ResponseCompleate, request);
+                IAsyncResult asyncResult = request.BeginGetResponse(ResponseCompleate, request);
+                // Timeout 只管同步请求，异步请求到时不答则中止
+                System.Threading.ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, (state, timedOut) => { if (timedOut) request.Abort(); }, null, TimeOutMs, true);
             }
             catch (Exception ex)
             {
