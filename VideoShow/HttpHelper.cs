@@ -167,6 +167,8 @@ namespace VideoShow
             {
                 string err = "HTTPS Error Message ：" + ex.Message;
                 Console.WriteLine(err);
+                // 与 HttpRequest 一样，失败时以空串告知监听者
+                HttpResponseResultEvent?.Invoke("");
             }
         }
         public void ResponseCompleate(IAsyncResult asyncResult)
@@ -188,6 +190,7 @@ namespace VideoShow
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                HttpResponseResultEvent?.Invoke("");
             }
 
         }

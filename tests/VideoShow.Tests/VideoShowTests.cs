@@ -2,14 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml.Linq;
 using PritaZa.UsbDevice;
 using Xunit;
 
 namespace VideoShow.Tests
 {
-    // VideoShow 主程序：语言字典、app.ini / App.config 与代码读取的键一致，USB 插拔消息
+    // VideoShow 主程序：语言字典、app.ini / App.config 与代码读取的键一致，USB 插拔消息，异步 HTTP 请求的失败
     public class VideoShowTests
     {
         private static readonly string Root = FindRoot();
@@ -96,6 +99,34 @@ namespace VideoShow.Tests
                 wndProc.Invoke(service, new object[] { IntPtr.Zero, msg, new IntPtr(type), IntPtr.Zero, false });
             }
             Assert.Equal(new[] { DeviceUpdatedType.DeviceInsert, DeviceUpdatedType.DeivceRemove }, seen);
+        }
+
+        [Fact]
+        public void Async_request_tells_its_listener_when_it_fails()
+        {
+            // 连不上的端口、写错的地址、只连不答的服务器：监听者都收到空串
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                foreach (var url in new[] { "http://" + closed.LocalEndpoint + "/", "not a url", "http://" + silent.LocalEndpoint + "/" })
+                {
+                    var helper = new HttpHelper();
+                    var done = new ManualResetEventSlim();
+                    string res = null;
+                    helper.HttpResponseResultEvent += r => { res = r; done.Set(); };
+                    helper.HttpRequestSync("GET", url, null, 1000, null);
+                    Assert.True(done.Wait(10000), url);
+                    Assert.Equal("", res);
+                }
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
     }
 }
