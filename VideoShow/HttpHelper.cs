@@ -143,7 +143,7 @@ namespace VideoShow
                     request.ContentType = "application/json";
                     //创建请求流 
                     int length = Encoding.UTF8.GetByteCount(body);
-                    Stream reqStream = request.GetRequestStream();
+                    using Stream reqStream = request.GetRequestStream();
                     reqStream.Write(Encoding.UTF8.GetBytes(body), 0, length);
                     reqStream.Close();
                 }
@@ -154,7 +154,7 @@ namespace VideoShow
                     request.ContentType = "application/json";
                     //创建请求流 
                     int length = Encoding.UTF8.GetByteCount(body);
-                    Stream reqStream = request.GetRequestStream();
+                    using Stream reqStream = request.GetRequestStream();
                     reqStream.Write(Encoding.UTF8.GetBytes(body), 0, length);
                     reqStream.Close();
                 }
@@ -176,9 +176,9 @@ namespace VideoShow
             try
             {
                 System.Net.HttpWebRequest request = asyncResult.AsyncState as System.Net.HttpWebRequest;
-                System.Net.HttpWebResponse response = request.EndGetResponse(asyncResult) as System.Net.HttpWebResponse;
+                using System.Net.HttpWebResponse response = request.EndGetResponse(asyncResult) as System.Net.HttpWebResponse;
                 Stream responseStream = response.GetResponseStream();
-                StreamReader responseReader = new StreamReader(responseStream, System.Text.Encoding.UTF8);
+                using StreamReader responseReader = new StreamReader(responseStream, System.Text.Encoding.UTF8);
                 string responseText = responseReader.ReadToEnd();
                 responseReader.Close();
                 response.Close();
