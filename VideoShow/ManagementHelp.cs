@@ -93,6 +93,7 @@ namespace VideoShow
         public List<string> findFatherRes()
         {
             SelectQuery query = new SelectQuery("SELECT * FROM Win32_PnPEntity WHERE Caption LIKE '%Camera%' OR Caption LIKE '%Webcam%'");//Web camera
+            partentList = new List<string>();//每次查找重新统计
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
             {
                 foreach (ManagementObject camera in searcher.Get())
