@@ -60,7 +60,8 @@ namespace VideoShow.controls
             StartScanner = true;
             Visibility = System.Windows.Visibility.Visible;
             cancellation = new CancellationTokenSource();
-            Task.Run(beginScanner, cancellation.Token);            
+            CancellationToken token = cancellation.Token;//每个扫描循环只看自己的令牌
+            Task.Run(() => beginScanner(token), token);
         }
         public void stop()
         {
@@ -68,11 +69,11 @@ namespace VideoShow.controls
             cancellation.Cancel();
             Visibility = System.Windows.Visibility.Hidden;
         }
-        private void beginScanner()
+        private void beginScanner(CancellationToken token)
         {
                 try {
                     var reader = new BarcodeReader();
-                    while (!cancellation.IsCancellationRequested)
+                    while (!token.IsCancellationRequested)
                     {
                     Bitmap b = null;
                         Dispatcher.Invoke(() =>{
