@@ -1289,14 +1289,14 @@ namespace VideoShow
             byte[] adjustedPixels = new byte[height * stride];
             original.CopyPixels(pixels, stride, 0);
 
-            for (int y = 1; y < height - 1; y++)
+            for (int y = 0; y < height; y++)
             {
-                for (int x = 1; x < width - 1; x++)
+                for (int x = 0; x < width; x++)
                 {
                     int index = (y * stride) + (x * 4);  // 4 bytes per pixel for RGB32
 
-                    // Apply sharpening using a basic Laplacian kernel
-                    if (applySharpen)
+                    // Apply sharpening using a basic Laplacian kernel (edge pixels have no neighbours to sharpen with)
+                    if (applySharpen && y > 0 && y < height - 1 && x > 0 && x < width - 1)
                     {
                         for (int i = 0; i < 3; i++)  // Apply sharpening to R, G, B channels
                         {
@@ -1311,6 +1311,7 @@ namespace VideoShow
                         adjustedPixels[index + 1] = pixels[index + 1];
                         adjustedPixels[index + 2] = pixels[index + 2];
                     }
+                    adjustedPixels[index + 3] = pixels[index + 3];  // keep alpha
 
                     // Saturation, Contrast, and Brightness adjustments for each channel (R, G, B)
                     double r = adjustedPixels[index];
