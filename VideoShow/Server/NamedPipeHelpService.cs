@@ -28,6 +28,7 @@ namespace VideoShow.Server
         {
             try
             {
+                _pipeStream?.Dispose();//释放上一次的管道
                 _pipeStream = new NamedPipeClientStream("localhost", "pluginPipe", PipeDirection.InOut, PipeOptions.Asynchronous);
                 await _pipeStream.ConnectAsync(30000);
             }
