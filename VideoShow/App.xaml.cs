@@ -41,8 +41,8 @@ namespace VideoShow {
                 dinfo.Create();
             }
             path += DateTime.Now.ToString("yyyy-MM-dd") + ".log";
-            FileStream fs = new FileStream(path, FileMode.Append);
-            StreamWriter sw = new StreamWriter(fs);
+            using FileStream fs = new FileStream(path, FileMode.Append);
+            using StreamWriter sw = new StreamWriter(fs);
             sw.WriteLine(err);
             sw.Close();
             fs.Close();
