@@ -139,7 +139,7 @@ namespace VideoShow.Server
             string deviceSubnet = "192.168.137.";
 
             bool isVmInterfaceBlock = false;
-            var process = new Process();
+            using var process = new Process();
 
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
@@ -191,7 +191,7 @@ return ipList;
         bool IsUseWifiCard5G()
         {
             //先查看是否有wifi网卡
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapter");
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapter");
 
             Console.WriteLine("网络适配器列表：");
             int WifiCardCount = 0;
@@ -200,9 +200,11 @@ return ipList;
 
             // 获取所有网络适配器名称并添加到 HashSet 中以消除重复
             Console.WriteLine("网络适配器列表：");
-            foreach (ManagementObject adapter in searcher.Get())
+            using ManagementObjectCollection adapters = searcher.Get();
+            foreach (ManagementObject adapter in adapters)
             {
                 string name = adapter["Name"].ToString();
+                adapter.Dispose();
                 if (!uniqueAdapters.Contains(name))
                 {
                     uniqueAdapters.Add(name);
