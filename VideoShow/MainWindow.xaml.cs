@@ -870,12 +870,15 @@ namespace VideoShow
                     var resolutions = CameraHelper.GetSpecifiedResolutions(this.currentCameraInfo);
 
                     this.boardView.StartCamera(this.currentCameraInfo);
-                    dispatcherTimer = new DispatcherTimer();
+                    if (dispatcherTimer == null)//缩放预览计时器只建一个，重插相机时沿用
+                    {
+                        dispatcherTimer = new DispatcherTimer();
 
 
-                    dispatcherTimer.Interval = TimeSpan.FromMilliseconds(500);
+                        dispatcherTimer.Interval = TimeSpan.FromMilliseconds(500);
 
-                    dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+                        dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+                    }
                 }
             }
             if (pwduse == 0)
