@@ -1070,9 +1070,11 @@ namespace VideoShow
             }
         }
 
+        private static int timeStampCount = 0;
         public string GetTimeStamp()
         {
-            return Convert.ToInt64((System.DateTime.Now - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            // 秒数后加序号：同一秒内的多张图片（及一次拍照的中间图）不会同名互相覆盖
+            return Convert.ToInt64((System.DateTime.Now - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString() + "_" + (++timeStampCount);
         }
 
         public async void TackPictureCut(System.Windows.Media.Imaging.BitmapSource currentSnap)
