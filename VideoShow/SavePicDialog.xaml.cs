@@ -187,7 +187,8 @@ namespace VideoShow
             List<CompareItem> data = list.Where(p => p.IsSelected).ToList();
             if (data == null || data.Count == 0)
             {
-                MessageBox.Show("请先选择要保存的项", "提示", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
+                bool isZh = CamHelper.CameraHelper.GetInIValue("app", "language") == "zh";
+                MessageBox.Show(isZh ? "请先选择要发送的项" : "Please select the item to send first", isZh ? "提示" : "Tips", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
 
             }
             else
