@@ -143,7 +143,7 @@ namespace VideoShow
                     request.ContentType = "application/json";
                     //创建请求流 
                     int length = Encoding.UTF8.GetByteCount(body);
-                    Stream reqStream = request.GetRequestStream();
+                    using Stream reqStream = request.GetRequestStream();
                     reqStream.Write(Encoding.UTF8.GetBytes(body), 0, length);
                     reqStream.Close();
                 }
@@ -154,17 +154,21 @@ namespace VideoShow
                     request.ContentType = "application/json";
                     //创建请求流 
                     int length = Encoding.UTF8.GetByteCount(body);
-                    Stream reqStream = request.GetRequestStream();
+                    using Stream reqStream = request.GetRequestStream();
                     reqStream.Write(Encoding.UTF8.GetBytes(body), 0, length);
                     reqStream.Close();
                 }
 
-                request.BeginGetResponse(ResponseCompleate, request);
+                IAsyncResult asyncResult = request.BeginGetResponse(ResponseCompleate, request);
+                // Timeout 只管同步请求，异步请求到时不答则中止
+                System.Threading.ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, (state, timedOut) => { if (timedOut) request.Abort(); }, null, TimeOutMs, true);
             }
             catch (Exception ex)
             {
                 string err = "HTTPS Error Message ：" + ex.Message;
                 Console.WriteLine(err);
+                // 与 HttpRequest 一样，失败时以空串告知监听者
+                HttpResponseResultEvent?.Invoke("");
             }
         }
         public void ResponseCompleate(IAsyncResult asyncResult)
@@ -172,9 +176,9 @@ namespace VideoShow
             try
             {
                 System.Net.HttpWebRequest request = asyncResult.AsyncState as System.Net.HttpWebRequest;
-                System.Net.HttpWebResponse response = request.EndGetResponse(asyncResult) as System.Net.HttpWebResponse;
+                using System.Net.HttpWebResponse response = request.EndGetResponse(asyncResult) as System.Net.HttpWebResponse;
                 Stream responseStream = response.GetResponseStream();
-                StreamReader responseReader = new StreamReader(responseStream, System.Text.Encoding.UTF8);
+                using StreamReader responseReader = new StreamReader(responseStream, System.Text.Encoding.UTF8);
                 string responseText = responseReader.ReadToEnd();
                 responseReader.Close();
                 response.Close();
@@ -186,6 +190,7 @@ namespace VideoShow
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                HttpResponseResultEvent?.Invoke("");
             }
 
         }

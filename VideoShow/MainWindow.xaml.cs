@@ -870,12 +870,15 @@ namespace VideoShow
                     var resolutions = CameraHelper.GetSpecifiedResolutions(this.currentCameraInfo);
 
                     this.boardView.StartCamera(this.currentCameraInfo);
-                    dispatcherTimer = new DispatcherTimer();
+                    if (dispatcherTimer == null)//缩放预览计时器只建一个，重插相机时沿用
+                    {
+                        dispatcherTimer = new DispatcherTimer();
 
 
-                    dispatcherTimer.Interval = TimeSpan.FromMilliseconds(500);
+                        dispatcherTimer.Interval = TimeSpan.FromMilliseconds(500);
 
-                    dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+                        dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+                    }
                 }
             }
             if (pwduse == 0)
@@ -1067,9 +1070,11 @@ namespace VideoShow
             }
         }
 
+        private static int timeStampCount = 0;
         public string GetTimeStamp()
         {
-            return Convert.ToInt64((System.DateTime.Now - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            // 秒数后加序号：同一秒内的多张图片（及一次拍照的中间图）不会同名互相覆盖
+            return Convert.ToInt64((System.DateTime.Now - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString() + "_" + (++timeStampCount);
         }
 
         public async void TackPictureCut(System.Windows.Media.Imaging.BitmapSource currentSnap)
@@ -1289,14 +1294,14 @@ namespace VideoShow
             byte[] adjustedPixels = new byte[height * stride];
             original.CopyPixels(pixels, stride, 0);
 
-            for (int y = 1; y < height - 1; y++)
+            for (int y = 0; y < height; y++)
             {
-                for (int x = 1; x < width - 1; x++)
+                for (int x = 0; x < width; x++)
                 {
                     int index = (y * stride) + (x * 4);  // 4 bytes per pixel for RGB32
 
-                    // Apply sharpening using a basic Laplacian kernel
-                    if (applySharpen)
+                    // Apply sharpening using a basic Laplacian kernel (edge pixels have no neighbours to sharpen with)
+                    if (applySharpen && y > 0 && y < height - 1 && x > 0 && x < width - 1)
                     {
                         for (int i = 0; i < 3; i++)  // Apply sharpening to R, G, B channels
                         {
@@ -1311,6 +1316,7 @@ namespace VideoShow
                         adjustedPixels[index + 1] = pixels[index + 1];
                         adjustedPixels[index + 2] = pixels[index + 2];
                     }
+                    adjustedPixels[index + 3] = pixels[index + 3];  // keep alpha
 
                     // Saturation, Contrast, and Brightness adjustments for each channel (R, G, B)
                     double r = adjustedPixels[index];
